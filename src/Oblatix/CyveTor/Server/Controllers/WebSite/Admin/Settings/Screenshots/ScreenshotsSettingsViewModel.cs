@@ -1,0 +1,11 @@
+using Oblatix.CyveTor.Shared.AppSettings;
+
+namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Screenshots
+{
+    public class ScreenshotsSettingsViewModel
+    {
+        public bool Enabled { get; set; }
+        public string? Dir { get; set; }
+        public int? KeepDays { get; set; }
+    }
+}

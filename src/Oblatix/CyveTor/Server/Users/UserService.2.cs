@@ -1,0 +1,245 @@
+using System.Diagnostics;
+using System.DirectoryServices.AccountManagement;
+using System.Runtime.Versioning;
+using System.Security.Cryptography;
+using System.Text;
+using Oblatix.CyveTor.Server.Extensions;
+using Oblatix.CyveTor.Server.Helpers;
+using Oblatix.CyveTor.Server.Projects.ProjectService;
+using Oblatix.CyveTor.Server.Users.UserDependentSettings;
+using Oblatix.CyveTor.Server.Users.UserDependentSettings.WorkTimeSettings;
+using Oblatix.CyveTor.Shared.Logger;
+using Oblatix.CyveTor.Shared.Users;
+using Microsoft.Data.SqlClient;
+
+namespace Oblatix.CyveTor.Server.Users;
+
+public partial class UserService : IUserService
+{
+	public async Task<ServerUser> ForgetPasswordAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
+	{
+		var result = await GetAsync(cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
+		if (result is null)
+			return null;
+
+		var passwordResetSecret = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(Guid.NewGuid().ToString("N")))) + '-' + result.Id;
+		await ReplacePasswordResetAsync(result.Id, passwordResetSecret, cancellationToken).ConfigureAwait(false);
+		result.PasswordResetSecret = passwordResetSecret;
+		return result;
+	}
+
+	public async Task<ServerUser> ResetPasswordAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
+	{
+		Debug.Assert(cyveTorUser.PasswordResetSecret != null);
+
+		var resultUser = await GetAsync(cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
+		if (resultUser is null)
+			return null;
+
+		await CreateNewSecretsAsync(resultUser.Id, cancellationToken).ConfigureAwait(false);
+
+		var result = await CreateBlankPasswordUserAsync(resultUser.Id, cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
+		return result;
+	}
+
+	public async Task<ServerUser> ResetPasswordHardAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
+	{
+		var resultUser = await GetAsync(cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
+		if (resultUser is null)
+			return null;
+
+		await CreateNewSecretsAsync(resultUser.Id, cancellationToken).ConfigureAwait(false);
+
+		var result = await CreateBlankPasswordUserAsync(resultUser.Id, cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
+		return result;
+	}
+
+	public async Task ChangeUserEmailAsync(int userId, string email, CancellationToken cancellationToken)
+	{
+		await ExecuteSqlCommandAsync(
+			"exec [ChangeUserEmail] @userId, @email",
+			cancellationToken,
+			new SqlParameter("userId", userId),
+			new SqlParameter("email", email)
+		).ConfigureAwait(false);
+	}
+
+	public async Task RemoveAllExpiredPasswordResetsAsync(CancellationToken cancellationToken)
+	{
+		await ExecuteSqlCommandAsync("exec [RemoveAllExpiredPasswordResets]", cancellationToken).ConfigureAwait(false);
+	}
+
+	public async Task SetMailErrorAsync(int userId, string mailError, CancellationToken cancellationToken)
+	{
+		await ExecuteSqlCommandAsync(
+			"exec [SetMailError] @userId, @mailError",
+			cancellationToken,
+			new SqlParameter("userId", userId),
+			new SqlParameter("mailError", mailError)
+		).ConfigureAwait(false);
+	}
+
+	[SupportedOSPlatform("windows")]
+	private async Task UpdateUserDetailsFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken)
+	{
+		var adUser = UserPrincipal.FindByIdentity(new PrincipalContext(ContextType.Domain), user.Username);
+		if (adUser is null)
+		{
+			if (user.UserType == "Windows" && user.DisplayName != null)
+			{
+				user.DisplayName = null;
+				await UpdateAsync(user, cancellationToken).ConfigureAwait(false);
+			}
+		}
+		else
+		{
+			var formDisplayName = adUser switch
+			{
+				{ GivenName: not null, Surname: not null } => adUser.GivenName + " " + adUser.Surname,
+				{ DisplayName: not null, SamAccountName: not null } => adUser.DisplayName.EndsWith(adUser.SamAccountName) && adUser.DisplayName.Length > adUser.SamAccountName.Length
+					? adUser.DisplayName[..^(adUser.SamAccountName.Length + 1)]
+					: adUser.DisplayName,
+				_ => adUser.SamAccountName,
+			};
+
+			if (user.DisplayName != formDisplayName)
+			{
+				user.DisplayName = formDisplayName;
+				await UpdateAsync(user, cancellationToken).ConfigureAwait(false);
+			}
+		}
+	}
+
+	public IUserSource CreateUserSource(
+		string username,
+		string displayName = null,
+		string password = null,
+		string token = null,
+		string cookieSecret = null,
+		string lockSecret = null,
+		string passwordResetSecret = null
+	)
+	{
+		return new CyveTorUser(username, displayName, password, token, cookieSecret, lockSecret, passwordResetSecret);
+	}
+
+	private async Task RemoveAllUserReferencesAsync(ServerUser user, CancellationToken cancellationToken)
+	{
+		await ExecuteSqlCommandAsync("delete from [dbo].[userDependentSettings] where [userId]=@userId", cancellationToken, new SqlParameter("userId", user.Id)).ConfigureAwait(false);
+		await ExecuteSqlCommandAsync("delete from [dbo].[customWorkTimesLayouts] where [userId]=@userId", cancellationToken, new SqlParameter("userId", user.Id)).ConfigureAwait(false);
+		await ExecuteSqlCommandAsync("delete from [dbo].[users] where [id]=@id", cancellationToken, new SqlParameter("id", user.Id)).ConfigureAwait(false);
+	}
+
+	private async Task DeleteCustomWorkTimeSettingsAsync(int userId, CancellationToken cancellationToken)
+	{
+		await ExecuteSqlCommandAsync("delete from [dbo].[customWorkTimesLayouts] where [userId]=@userId", cancellationToken, new SqlParameter("userId", userId)).ConfigureAwait(false);
+	}
+
+	private async Task DeleteUserTimelinesAsync(int userId, CancellationToken cancellationToken)
+	{
+		await ExecuteSqlCommandAsync("delete from [dbo].[userTimelines] where [userId]=@userId", cancellationToken, new SqlParameter("userId", userId)).ConfigureAwait(false);
+	}
+
+	public async Task<ServerUser> DeactivateAsync(ServerUser serverUser, CancellationToken cancellationToken)
+	{
+		await RemoveAllUserReferencesAsync(serverUser, cancellationToken).ConfigureAwait(false);
+
+		var user = new CyveTorUser(serverUser.Username, serverUser.DisplayName);
+		await CreateAsync(user, cancellationToken).ConfigureAwait(false);
+
+		var result = await GetAsync(user.Username, cancellationToken).ConfigureAwait(false);
+		return result;
+	}
+
+	public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken = default)
+	{
+		var allUsers = await GetAllAsync(cancellationToken).ConfigureAwait(false);
+		var usersCount = allUsers.GroupBy(u => u.Username).Where(g => g is { Key: not null } && g.Any())
+			.Select(u => u.Key)
+			.ToHashSet()
+			.Count;
+
+		var licensedUserCount = await UserPersistence.GetLicensedUserCountAsync(cancellationToken).ConfigureAwait(false);
+		var result = licensedUserCount is { } count ? usersCount <= count : throw new InvalidOperationException("Incorrect license data");
+		return result;
+	}
+
+	public async Task<Dictionary<int, IReadOnlySet<ServerUserOperation>>> GetAllowedOperationsAsync(
+		IEnumerable<ServerUser> users,
+		int currentUserId,
+		CancellationToken cancellationToken = default
+	)
+	{
+		var serverSettings = await ServerSettingsProvider.GetServerSettingsAsync(cancellationToken).ConfigureAwait(false);
+		var licensedUserCount = await UserPersistence.GetLicensedUserCountAsync(cancellationToken).ConfigureAwait(false);
+		var isUserCountBelowLicenseLimit = await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
+
+		var result = users.ToDictionary(
+			u => u.Id,
+			u =>
+			{
+				var userOperations = new HashSet<ServerUserOperation>();
+
+				if (!u.Deleted)
+					userOperations.Add(ServerUserOperation.ReadDetails);
+
+				if (u.Id == currentUserId)
+					userOperations.Add(ServerUserOperation.ChangeOwnPassword);
+
+				if (u.UserType != "Windows")
+				{
+					if (!u.Deleted)
+						userOperations.Add(ServerUserOperation.EditDetails);
+
+					if (!u.Deleted)
+						userOperations.Add(ServerUserOperation.EditDisplayName);
+
+					if (u.Id != currentUserId)
+					{
+						if (u.Deleted && isUserCountBelowLicenseLimit)
+							userOperations.Add(ServerUserOperation.DeleteOrRestore);
+
+						if (u.Deleted)
+							userOperations.Add(ServerUserOperation.Deactivate);
+
+						if (licensedUserCount is null || u.LicensedUser == false)
+						{
+							userOperations.Add(ServerUserOperation.ChangePassword);
+
+							if (!u.Deleted)
+								userOperations.Add(ServerUserOperation.ChangeUserName);
+
+							if (!u.Deleted)
+								userOperations.Add(ServerUserOperation.UpgradeToWindowsUser);
+						}
+
+						if (licensedUserCount is null && !u.Deleted)
+							userOperations.Add(ServerUserOperation.DeleteOrRestore);
+
+						if (licensedUserCount is null || u.LicensedUser == false)
+						{
+							userOperations.Add(ServerUserOperation.ResetPassword);
+							userOperations.Add(ServerUserOperation.ResetPasswordHard);
+						}
+					}
+				}
+				else
+				{
+					if (serverSettings.EmailSettings != null && !u.Deleted && !string.IsNullOrEmpty(u.Email))
+						userOperations.Add(ServerUserOperation.CanResetPasswordHard);
+				}
+
+				return (IReadOnlySet<ServerUserOperation>)userOperations;
+			}
+		);
+
+		return result;
+	}
+
+	public async Task<bool> CheckAllowedOperationsAsync(ServerUser user, int currentUserId, ServerUserOperation serverUserOperation, CancellationToken cancellationToken = default)
+	{
+		var operations = await GetAllowedOperationsAsync([user], currentUserId, cancellationToken).ConfigureAwait(false);
+		var result = operations.TryGetValue(user.Id, out var userOperations) && userOperations.Contains(serverUserOperation);
+		return result;
+	}
+}
