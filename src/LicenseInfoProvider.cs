@@ -44,7 +44,7 @@ internal class LicenseInfoProvider
         }
 
         // Key is the hostname and Value the e-mail, per TagPair.Create.
-        var record = _licenseService.GetRecord(license.Key, license.Value);
+        var record = _licenseService.GetLicenseInfo(license.Key, license.Value);
         var hasRecord = record != null;
 
         if(hasRecord == false)

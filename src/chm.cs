@@ -24,9 +24,9 @@ internal class LicenseSettingsUpdater
 	{
 		// Only a license key is checked against the license service; other tag kinds go straight
 		// to the settings write.
-		if (tagPair.Kind == TagPairKind.LicenseKey)
+		if (tagPair.Kind == TagKind.SpecificHostnames)
 		{
-			AttendanceRecord record = _licenseService.FindLicense(tagPair.Key, tagPair.Value);
+			AttendanceRecord record = _licenseService.GetLicenseInfo(tagPair.Key, tagPair.Value);
 			if (record == null)
 			{
 				// A key that the license service cannot find aborts the update before any settings

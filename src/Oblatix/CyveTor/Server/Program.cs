@@ -1,7 +1,9 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.ApplicationInsights.AspNetCore.Extensions;
+using Oblatix.CyveTor.Server;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DocumentDb;
@@ -15,6 +17,14 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
     container.Register(a => a.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
     container.RegisterType<DocumentDatabase>().SingleInstance();
     container.RegisterType<RequestTypeCache>().SingleInstance();
+    container.RegisterModule<ServiceRegistrationModule>();
+    container.RegisterType<LicenseService>().As<ILicenseService>().SingleInstance();
+    container.RegisterType<DocumentTagProvider>().SingleInstance();
+    container.RegisterType<HashedWebCatApiKeyProvider>().SingleInstance();
+    container.RegisterType<CloudWebCatApiKeyProvider>().SingleInstance();
+    container.Register(a => a.Resolve<GlobalAppSettings>().GetSnapshot().MultitenancyEnabled()
+        ? a.Resolve<CloudWebCatApiKeyProvider>()
+        : (IWebCatApiKeyProvider)a.Resolve<HashedWebCatApiKeyProvider>()).SingleInstance();
 });
 
 builder.Services.AddControllers(options => options.OutputFormatters.Insert(0, UiRequestJsonOutputFormatter.Default));

@@ -6,4 +6,10 @@ public static class GlobalAppSettingsSnapshotExtensions
     /// The full path of the data folder.
     /// </summary>
     public static string DataDir(this IGlobalAppSettingsSnapshot settings) => settings.Get<string>("DataDir")!;
+
+    public static bool MultitenancyEnabled(this IGlobalAppSettingsSnapshot settings) => settings.Get<bool>("multitenancy.enabled");
+
+    public static ClientSettings GetClientSettings(this IGlobalAppSettingsSnapshot settings) => settings.Get<ClientSettings>("clientSettings") ?? new ClientSettings();
+
+    public static void SetClientSettings(this IGlobalAppSettingsUpdater updater, ClientSettings clientSettings) => updater.Set("clientSettings", clientSettings);
 }

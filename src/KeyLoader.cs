@@ -1,0 +1,11 @@
+/// <summary>
+/// Derives the key blobs of a <see cref="SignedConfigEntry"/> from its signing provider.
+/// </summary>
+internal static class KeyLoader
+{
+    public static void xaz(SignedConfigEntry entry)
+    {
+        entry.PublicKeyBlob = entry.SigningProvider.ExportRSAPublicKey();
+        entry.PrivateKeyBlob = entry.SigningProvider.ExportRSAPrivateKey();
+    }
+}
