@@ -2,12 +2,28 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.ApplicationInsights.AspNetCore.Extensions;
 using Oblatix.CyveTor.Server;
+using Oblatix.CyveTor.Server.ActiveDirectory;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.LeaveOfAbsence;
+using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
+using Oblatix.CyveTor.Server.Notifications;
+using Oblatix.CyveTor.Server.Plugins.CyveTorWebPlugin;
+using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
+using Oblatix.CyveTor.Server.Screenshots;
+using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Server.Teams;
+using Oblatix.CyveTor.Server.Timelines;
+using Oblatix.CyveTor.Server.Users;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Mediator;
+using Oblatix.CyveTor.Shared.Multitenancy;
+using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Users;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
@@ -25,6 +41,17 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
     container.Register(a => a.Resolve<GlobalAppSettings>().GetSnapshot().MultitenancyEnabled()
         ? a.Resolve<CloudWebCatApiKeyProvider>()
         : (IWebCatApiKeyProvider)a.Resolve<HashedWebCatApiKeyProvider>()).SingleInstance();
+    container.RegisterType<UserService>().AsSelf().As<IUserService>().SingleInstance();
+    container.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
+    container.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
+    container.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
+    container.RegisterType<UserContextScopeFactory>().As<IUserContextScopeFactory>().SingleInstance();
+    container.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
+    container.RegisterTypes(typeof(ServerRoleDatabase), typeof(TeamDatabase), typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase),
+        typeof(NotificationService), typeof(TagCombinationListDatabase), typeof(AssignmentUpdaterFactory), typeof(ScreenshotsDiagnosticsService),
+        typeof(PasswordHasher), typeof(TokenGenerator)).SingleInstance();
+    container.RegisterInstance(TimeProvider.System);
+    container.RegisterActiveDirectory();
 });
 
 builder.Services.AddControllers(options => options.OutputFormatters.Insert(0, UiRequestJsonOutputFormatter.Default));
@@ -42,6 +69,7 @@ builder.Services.Configure<AppInsightsSamplingSettings>(builder.Configuration.Ge
 
 XmlCipher.SetKey(Convert.FromBase64String(builder.Configuration["XmlCipher:Key"]!));
 XmlCipher.SetIv(Convert.FromBase64String(builder.Configuration["XmlCipher:Iv"]!));
+TripleDesCipher.SetKey(Convert.FromBase64String(builder.Configuration["TripleDesCipher:Key"]!), Convert.FromBase64String(builder.Configuration["TripleDesCipher:Iv"]!));
 // The key storage resolves its settings and logging from the running program.
 WebApplication? app = null;
 var keyStorage = new ContainerBuilder();

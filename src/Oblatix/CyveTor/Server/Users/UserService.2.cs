@@ -3,12 +3,6 @@ using System.DirectoryServices.AccountManagement;
 using System.Runtime.Versioning;
 using System.Security.Cryptography;
 using System.Text;
-using Oblatix.CyveTor.Server.Extensions;
-using Oblatix.CyveTor.Server.Helpers;
-using Oblatix.CyveTor.Server.Projects.ProjectService;
-using Oblatix.CyveTor.Server.Users.UserDependentSettings;
-using Oblatix.CyveTor.Server.Users.UserDependentSettings.WorkTimeSettings;
-using Oblatix.CyveTor.Shared.Logger;
 using Oblatix.CyveTor.Shared.Users;
 using Microsoft.Data.SqlClient;
 
@@ -16,69 +10,6 @@ namespace Oblatix.CyveTor.Server.Users;
 
 public partial class UserService : IUserService
 {
-	public async Task<ServerUser> ForgetPasswordAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
-	{
-		var result = await GetAsync(cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
-		if (result is null)
-			return null;
-
-		var passwordResetSecret = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(Guid.NewGuid().ToString("N")))) + '-' + result.Id;
-		await ReplacePasswordResetAsync(result.Id, passwordResetSecret, cancellationToken).ConfigureAwait(false);
-		result.PasswordResetSecret = passwordResetSecret;
-		return result;
-	}
-
-	public async Task<ServerUser> ResetPasswordAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
-	{
-		Debug.Assert(cyveTorUser.PasswordResetSecret != null);
-
-		var resultUser = await GetAsync(cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
-		if (resultUser is null)
-			return null;
-
-		await CreateNewSecretsAsync(resultUser.Id, cancellationToken).ConfigureAwait(false);
-
-		var result = await CreateBlankPasswordUserAsync(resultUser.Id, cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
-		return result;
-	}
-
-	public async Task<ServerUser> ResetPasswordHardAsync(CyveTorUser cyveTorUser, CancellationToken cancellationToken)
-	{
-		var resultUser = await GetAsync(cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
-		if (resultUser is null)
-			return null;
-
-		await CreateNewSecretsAsync(resultUser.Id, cancellationToken).ConfigureAwait(false);
-
-		var result = await CreateBlankPasswordUserAsync(resultUser.Id, cyveTorUser.Username, cancellationToken).ConfigureAwait(false);
-		return result;
-	}
-
-	public async Task ChangeUserEmailAsync(int userId, string email, CancellationToken cancellationToken)
-	{
-		await ExecuteSqlCommandAsync(
-			"exec [ChangeUserEmail] @userId, @email",
-			cancellationToken,
-			new SqlParameter("userId", userId),
-			new SqlParameter("email", email)
-		).ConfigureAwait(false);
-	}
-
-	public async Task RemoveAllExpiredPasswordResetsAsync(CancellationToken cancellationToken)
-	{
-		await ExecuteSqlCommandAsync("exec [RemoveAllExpiredPasswordResets]", cancellationToken).ConfigureAwait(false);
-	}
-
-	public async Task SetMailErrorAsync(int userId, string mailError, CancellationToken cancellationToken)
-	{
-		await ExecuteSqlCommandAsync(
-			"exec [SetMailError] @userId, @mailError",
-			cancellationToken,
-			new SqlParameter("userId", userId),
-			new SqlParameter("mailError", mailError)
-		).ConfigureAwait(false);
-	}
-
 	[SupportedOSPlatform("windows")]
 	private async Task UpdateUserDetailsFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken)
 	{
@@ -135,43 +66,14 @@ public partial class UserService : IUserService
 		await ExecuteSqlCommandAsync("delete from [dbo].[customWorkTimesLayouts] where [userId]=@userId", cancellationToken, new SqlParameter("userId", userId)).ConfigureAwait(false);
 	}
 
-	private async Task DeleteUserTimelinesAsync(int userId, CancellationToken cancellationToken)
-	{
-		await ExecuteSqlCommandAsync("delete from [dbo].[userTimelines] where [userId]=@userId", cancellationToken, new SqlParameter("userId", userId)).ConfigureAwait(false);
-	}
-
-	public async Task<ServerUser> DeactivateAsync(ServerUser serverUser, CancellationToken cancellationToken)
-	{
-		await RemoveAllUserReferencesAsync(serverUser, cancellationToken).ConfigureAwait(false);
-
-		var user = new CyveTorUser(serverUser.Username, serverUser.DisplayName);
-		await CreateAsync(user, cancellationToken).ConfigureAwait(false);
-
-		var result = await GetAsync(user.Username, cancellationToken).ConfigureAwait(false);
-		return result;
-	}
-
-	public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken = default)
-	{
-		var allUsers = await GetAllAsync(cancellationToken).ConfigureAwait(false);
-		var usersCount = allUsers.GroupBy(u => u.Username).Where(g => g is { Key: not null } && g.Any())
-			.Select(u => u.Key)
-			.ToHashSet()
-			.Count;
-
-		var licensedUserCount = await UserPersistence.GetLicensedUserCountAsync(cancellationToken).ConfigureAwait(false);
-		var result = licensedUserCount is { } count ? usersCount <= count : throw new InvalidOperationException("Incorrect license data");
-		return result;
-	}
-
 	public async Task<Dictionary<int, IReadOnlySet<ServerUserOperation>>> GetAllowedOperationsAsync(
 		IEnumerable<ServerUser> users,
 		int currentUserId,
 		CancellationToken cancellationToken = default
 	)
 	{
-		var serverSettings = await ServerSettingsProvider.GetServerSettingsAsync(cancellationToken).ConfigureAwait(false);
-		var licensedUserCount = await UserPersistence.GetLicensedUserCountAsync(cancellationToken).ConfigureAwait(false);
+		var serverSettings = _globalAppSettings.GetSnapshot();
+		var licensedUserCount = _licenseReader.GetLicenseInfo()?.License.UserLimit;
 		var isUserCountBelowLicenseLimit = await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
 
 		var result = users.ToDictionary(
@@ -225,7 +127,7 @@ public partial class UserService : IUserService
 				}
 				else
 				{
-					if (serverSettings.EmailSettings != null && !u.Deleted && !string.IsNullOrEmpty(u.Email))
+					if (serverSettings.Get<object>("emailSettings") != null && !u.Deleted && !string.IsNullOrEmpty(u.Email))
 						userOperations.Add(ServerUserOperation.CanResetPasswordHard);
 				}
 

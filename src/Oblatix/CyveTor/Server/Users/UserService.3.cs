@@ -1,8 +1,5 @@
-using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Components.Account.Profile.LastUsersActivity;
 using Oblatix.CyveTor.Shared;
-using Oblatix.CyveTor.Shared.Extensions;
 using Oblatix.CyveTor.Shared.Logging;
-using Oblatix.CyveTor.Shared.ProductivityAndCategories;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.CyveTor.Server.Settings;
-using Oblatix.CyveTor.Server.Shared.Users;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Helpers;
@@ -30,7 +28,7 @@ namespace Oblatix.CyveTor.Server.Users {
         user = await _userDatabase.SaveAsync(user.Delete(), cancellationToken).ConfigureAwait(false);
 
         // Runs after the save, so the user passed on already carries the deleted state.
-        await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
+        await RemoveAllUserReferences(user, cancellationToken).ConfigureAwait(false);
       }
     }
 

@@ -62,7 +62,7 @@ namespace Oblatix.CyveTor.Server.Users
 		
 		private async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken)
 		{
-			var currentIdentity = _licenseReader.GetCurrentIdentity();
+			var currentIdentity = _licenseReader.GetLicenseInfo();
 			var users = await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken).ConfigureAwait(false);
 			var activeUserCount = users.Length;
 			var userCountLimit = currentIdentity?.License.UserLimit;

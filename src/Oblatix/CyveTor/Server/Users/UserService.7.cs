@@ -24,7 +24,7 @@ namespace Oblatix.CyveTor.Server.Users
             {
                 // Users are processed one at a time and in order, so a cancellation or failure
                 // stops the loop and leaves later users for the next run.
-                await RemoveAllUserReferencesAsync(user, cancellationToken).ConfigureAwait(false);
+                await RemoveAllUserReferences(user, cancellationToken).ConfigureAwait(false);
             }
         }
         

@@ -1,25 +1,14 @@
 using Autofac;
-using Oblatix.CyveTor.Server.Configuration;
-using Oblatix.CyveTor.Server.DataArchive;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Security;
-using Oblatix.CyveTor.Server.Security.MockAuthentication;
-using Oblatix.CyveTor.Server.Settings;
 using Oblatix.CyveTor.Server.Timelines;
-using Oblatix.CyveTor.Server.UiHandlers.App;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.AppSettings.LdapAuthentications;
 using Oblatix.CyveTor.Shared.AppSettings.UserManagement;
-using Oblatix.CyveTor.Shared.Extensions;
-using Oblatix.CyveTor.Shared.LeaveOfAbsence;
 using Oblatix.CyveTor.Shared.Profiling;
-using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
 using Oblatix.CyveTor.Shared.Security;
-using Oblatix.CyveTor.Shared.TagGroups.Configuration;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Users;
-using Oblatix.CyveTor.Shared.VirtualWork;
 using Microsoft.Data.SqlClient;
 
 namespace Oblatix.CyveTor.Server.Users
@@ -76,7 +65,7 @@ namespace Oblatix.CyveTor.Server.Users
                     await _teamDatabase.SaveAsync(team.RemoveMember(user.UserId), cancellationToken).ConfigureAwait(false);
             }
 
-            await DeleteCustomWorkTimeSettingsAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+            await DeleteCustomWorkTimeAsync(user.UserId, cancellationToken).ConfigureAwait(false);
 
             await _screenshotsDiagnosticsService.DeleteScreenshotsForUserAsync(user.UserId.ToString(), cancellationToken).ConfigureAwait(false);
 

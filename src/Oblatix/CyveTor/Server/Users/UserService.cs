@@ -1,6 +1,3 @@
-using Oblatix.CyveTor.Server.Activity.Activities;
-using Oblatix.CyveTor.Server.Activity.Subapps;
-using Oblatix.CyveTor.Server.Common;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Notifications;
@@ -9,21 +6,14 @@ using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
-using Oblatix.CyveTor.Server.Setup.DatabaseHandling;
 using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Server.Timelines;
-using Oblatix.CyveTor.Server.UiHandlers.App.PrivateContent.Reports.Calculators;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.AsyncHelpers;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Multitenancy;
-using Oblatix.CyveTor.Shared.Multitenancy.Common;
-using Oblatix.CyveTor.Shared.ProductivityAndCategories.Groups;
-using Oblatix.CyveTor.Shared.ProductivityAndCategories.Levels;
-using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
 using Oblatix.CyveTor.Shared.Security;
-using Oblatix.CyveTor.Shared.Settings;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
@@ -134,7 +124,7 @@ public partial class UserService : IUserService
     public async Task RenameDuplicateUsernamesAsync(CancellationToken cancellationToken)
     {
         var cyveTorUsers = await _userDatabase
-            .GetUserListAsync(cancellationToken: cancellationToken)
+            .GetAllUsersAsync(cancellationToken: cancellationToken)
             .ConfigureAwait(false);
 
         // Users are counted per exact username, so names that differ only in case are counted
@@ -169,147 +159,6 @@ public partial class UserService : IUserService
                     .ConfigureAwait(false);
             }
         }
-    }
-
-    public async Task<ServerUser[]> GetOrCreateUsersAsync(IEnumerable<IUserSource> userSources, CancellationToken cancellationToken)
-    {
-        // All sources are processed concurrently, and the per-source lock keeps duplicate sources
-        // from racing. CreateUserAsync returns null when a user is refused, and the null-forgiving
-        // access here lets such a null end up in the array.
-        var users = await Task.WhenAll(userSources.Select(async u => (await GetOrCreateUserAsync(u, cancellationToken)).User!));
-        return users;
-    }
-
-    public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
-    {
-        // Calls for the same user source are serialized here, so two concurrent sign-ins cannot
-        // both miss the lookup and create the user twice. Calls for different sources do not wait
-        // on each other. If the lock cannot be taken, a TimeoutException is thrown and nothing is
-        // read or created.
-        using var entered = await _getOrCreateUserLock.TryEnterAsync(key: userSource, cancellationToken);
-        if (!entered.IsLocked)
-        {
-            throw new TimeoutException("Locking mechanism timed out while creating user, try again.");
-        }
-
-        var user = await GetAsync(userSource, cancellationToken);
-
-        return user is null ? new GetOrCreateUserResult(await CreateUserAsync(userSource, cancellationToken)) : new GetOrCreateUserResult(user);
-    }
-
-    public async Task<ServerUser?> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
-    {
-        var organizationId = _globalAppSettings.OrganizationId;
-        return await _userDatabase
-            .GetUserBySourceAsync(userSource, organizationId, cancellationToken);
-    }
-
-    public async Task<ServerUser?> CreateUserAsync(IUserSource cyveTorUser, CancellationToken cancellationToken)
-    {
-        // User creation runs under an admin scope, so the lookups and inserts below are not
-        // limited by the caller's permissions.
-        await _userContextScopeFactory.CreateAdminScope().Task;
-
-        // When the current host is the last specified host name, the request is treated as not
-        // tenant-bound. The tenant permission check is then skipped, and the global organization
-        // is used.
-        var tenant = _multitenancySettings.HostName == _globalAppSettings.LastSpecifiedHostName
-            ? null
-            : MultitenantSettingsExtensions.GetCurrentTenant(_multitenancySettings);
-
-        if (tenant is not null && !cyveTorUser.IsAllowed(tenant.Organization))
-        {
-            return null;
-        }
-        else
-        {
-            // The licence status is read first so that AllowedNumberOfUsers reflects the current
-            // licence. The check uses >=, so with a limit of 10 and 10 existing users the 11th
-            // user is refused.
-            await _licenseReader.GetLicenseStatusAsync();
-            var username = cyveTorUser.Username;
-            var userCount = await _userDatabase.GetUserCountAsync(cancellationToken);
-            if (userCount >= _licenseReader.AllowedNumberOfUsers)
-            {
-                return null;
-            }
-
-            var organizationId = tenant?.Organization.Id ?? _globalAppSettings.OrganizationId;
-
-            // An empty OrganizationsId list places no restriction. A non-empty list refuses any
-            // organization that is not in it.
-            if ((_globalAppSettings.OrganizationsId.Any() && !_globalAppSettings.OrganizationsId.Contains(organizationId!.Value)))
-            {
-                return null;
-            }
-
-            // Teams are attached by username before the user row is created.
-            if (tenant?.Behaviors.OptionsForAddingUsers.ShouldAddToEveryTeam == true)
-            {
-                var teams = await _teamDatabase.GetTeamListAsync(organizationId: tenant.Organization.Id, cancellationToken: default);
-                var teamIds = teams.Ids.ToList();
-                await _userDatabase.AddTeamsAsync(username, teamIds, cancellationToken);
-            }
-
-            // A null result is only logged. The caller receives null, the same result as a
-            // refusal.
-            var user = await _userDatabase.CreateAsync(cyveTorUser, organizationId, cancellationToken);
-
-            if (user is null)
-            {
-                _logger.LogWarning("User with username '{Username}' couldn't be added to the database.", username);
-            }
-            else
-            {
-                // Annual leave is assigned starting from the current UTC year, taken from the
-                // injected TimeProvider.
-                await _annualLeaveDatabase.AssignToUserAsync(user.Id, firstAvailableYear: _timeProvider.GetUtcNow().Year, cancellationToken: cancellationToken);
-                _logger.LogInformation("User with username '{Username}' was added.", username);
-            }
-
-            return user;
-        }
-    }
-
-    public async Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
-    {
-        await _userDatabase.UpdateIsLockedAsync(
-            user,
-            isLocked: false,
-            cancellationToken
-        );
-
-        // The lookup passes a null organization, so it is not restricted to the configured
-        // organization.
-        var result = await _userDatabase.GetUserBySourceAsync(user, organizationId: null, cancellationToken);
-        return result!;
-    }
-
-    public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
-    {
-        await _userDatabase.UpdateIsLockedAsync(
-            user,
-            isLocked: true,
-            cancellationToken
-        );
-
-        // Tokens are deactivated after the lock flag is set, which leaves no window in which a
-        // revoked session could be refreshed by a still-unlocked user. If the user is not found
-        // afterwards, an ArgumentException is thrown.
-        await _tokenGenerator.DeactivateUserTokensAsync(user);
-        var result = await _userDatabase.GetUserBySourceAsync(user, organizationId: null, cancellationToken)
-            ?? throw new ArgumentException($"{nameof(user)} '{user.Username}' not found", nameof(user));
-
-        return result!;
-    }
-
-    public async Task<ServerUser> SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken = default)
-    {
-        await _userDatabase.SetPrimaryTeamAsync(userId, primaryTeamId, cancellationToken);
-        // Re-reading after the update returns the stored state. A missing user is reported with a
-        // general Exception, not null.
-        return await _userDatabase.GetUserByIdAsync(userId, organizationId: null, cancellationToken)
-            ?? throw new Exception($"user {userId} not found");
     }
 
     private async Task UpdateUserDetailsFromActiveDirectoryAsync(ServerUser user)
@@ -347,10 +196,10 @@ public partial class UserService : IUserService
         // The timelines are deleted first, and the remaining user-owned objects are removed one
         // after another below.
         await _timelineService.DeleteAsync(new(userId, organizationId: null), cancellationToken);
-        await _leaveService.DeleteLeavesOfUserAsync(userId, cancellationToken);
+        await _leaveService.DeleteAllForUserAsync(userId, cancellationToken);
         await _leaveTypeDatabase.DeleteLeaveTypesOfUserAsync(userId, cancellationToken);
-        await _serverRoleDatabase.RemoveRolesFromUserInAllContexts(userId, cancellationToken);
-        await _notificationService.DeleteNotificationsForUser(userId, cancellationToken);
+        await _serverRoleDatabase.RemoveUserFromAllServerRolesAsync(userId, cancellationToken);
+        await _notificationService.DeleteAllForUser(userId, cancellationToken);
         await _tagCombinationListDatabase.DeleteForUserAsync(userId, cancellationToken);
         await _annualLeaveDatabase.DeleteForUserAsync(userId, cancellationToken);
         // The live updater must be disposed (line 315) before the primary team is cleared and the
@@ -360,7 +209,7 @@ public partial class UserService : IUserService
         await _timelineService.DeleteCyveTorWebsAssignmentsForUserAsync(userId, liveUpdater, cancellationToken);
         await liveUpdater.DisposeAsync();
         await _userDatabase.SetPrimaryTeamAsync(userId, primaryTeamId: null, cancellationToken: cancellationToken);
-        await _userDatabase.DeleteUserAsync(userId, cancellationToken);
+        await _userDatabase.DeleteAsync(userId, cancellationToken);
     }
 
     #region Fields

@@ -26,6 +26,11 @@ namespace Oblatix.CyveTor.Server.Users
 
         public string Username { get; }
 
+        /// <summary>
+        /// The user@domain name of the account in the domain, or null where it has none.
+        /// </summary>
+        public string? UserPrincipalName => UserPrincipal.FindByIdentity(new PrincipalContext(ContextType.Domain), IdentityType.Sid, UserKey)?.UserPrincipalName;
+
         public WindowsUser(
             string securityId,
             string username,
@@ -99,6 +104,14 @@ namespace Oblatix.CyveTor.Server.Users
             // A malformed SID string throws from the SecurityIdentifier constructor; only an
             // unmapped SID returns null.
             return FindByIdentityReference(new SecurityIdentifier(securityIdentifier));
+        }
+
+        [SupportedOSPlatform("windows")]
+        public IReadOnlyList<DirectoryUser> FindUsersWithSamAccountName(string samAccountName)
+        {
+            using var context = new PrincipalContext(ContextType.Domain);
+            using var searcher = new PrincipalSearcher(new UserPrincipal(context) { SamAccountName = samAccountName });
+            return searcher.FindAll().Select(a => new DirectoryUser(a.DistinguishedName, a.DisplayName)).ToList();
         }
 
         [SupportedOSPlatform("windows")]

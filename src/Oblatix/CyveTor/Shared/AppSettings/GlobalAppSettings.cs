@@ -35,6 +35,17 @@ public class GlobalAppSettings
     public Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken) => GetUpdaterAsync(GlobalScope, cancellationToken);
 
     /// <summary>
+    /// The updater of the default scope, which is the global one.
+    /// </summary>
+    public Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(CancellationToken cancellationToken) => GetUpdaterForGlobalScopeAsync(cancellationToken);
+
+    /// <summary>
+    /// The updater of the innermost of the scopes.
+    /// </summary>
+    public Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(SettingsScope[] scopes, int? changedByUserId, CancellationToken cancellationToken) =>
+        GetUpdaterAsync(scopes[^1].ToString(), cancellationToken);
+
+    /// <summary>
     /// Announces every committed snapshot.
     /// </summary>
     public IDisposable Subscribe(Action<IGlobalAppSettingsSnapshot> onChanged) => _changed.Subscribe(onChanged);

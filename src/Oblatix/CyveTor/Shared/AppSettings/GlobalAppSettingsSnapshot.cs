@@ -52,6 +52,10 @@ internal sealed class GlobalAppSettingsUpdater : GlobalAppSettingsSnapshot, IGlo
         node[names[^1]] = value is null ? JValue.CreateNull() : JToken.FromObject(value, Serializer);
     }
 
+    public IEnumerable<string> GetAllRootKeys() => Root.Properties().Select(a => a.Name).ToArray();
+
+    public void Delete(string key) => Root.Remove(key);
+
     public Task CommitAsync(CancellationToken cancellationToken) => _owner.CommitAsync(_scope, Root, cancellationToken);
 
     public void Dispose()

@@ -11,5 +11,9 @@ public static class GlobalAppSettingsSnapshotExtensions
 
     public static ClientSettings GetClientSettings(this IGlobalAppSettingsSnapshot settings) => settings.Get<ClientSettings>("clientSettings") ?? new ClientSettings();
 
+    public static List<CustomWorkTime> GetWorkTimeCustomWorkTime(this IGlobalAppSettingsSnapshot settings) => settings.Get<List<CustomWorkTime>>("workTime.customWorkTime") ?? [];
+
+    public static void SetWorkTimeCustomWorkTime(this IGlobalAppSettingsUpdater updater, List<CustomWorkTime> customWorkTime) => updater.Set("workTime.customWorkTime", customWorkTime);
+
     public static void SetClientSettings(this IGlobalAppSettingsUpdater updater, ClientSettings clientSettings) => updater.Set("clientSettings", clientSettings);
 }

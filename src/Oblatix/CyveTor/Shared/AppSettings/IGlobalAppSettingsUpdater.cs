@@ -7,5 +7,9 @@ public interface IGlobalAppSettingsUpdater : IGlobalAppSettingsSnapshot, IDispos
 {
     void Set(string path, object? value);
 
+    IEnumerable<string> GetAllRootKeys();
+
+    void Delete(string key);
+
     Task CommitAsync(CancellationToken cancellationToken);
 }

@@ -58,6 +58,20 @@ public class DocumentDatabase
     }
 
     /// <summary>
+    /// Deletes the documents of the collection that match.
+    /// </summary>
+    public async Task DeleteAllAsync<T>(string collection, Func<T, bool> predicate, CancellationToken cancellationToken = default)
+    {
+        await foreach (var metadata in GetMetadataAsync(collection, DocumentQuery.All).WithCancellation(cancellationToken))
+        {
+            if (await GetAsync<T>(collection, metadata.Id, cancellationToken).ConfigureAwait(false) is { } document && predicate(document))
+            {
+                await DeleteAsync(collection, metadata.Id, cancellationToken).ConfigureAwait(false);
+            }
+        }
+    }
+
+    /// <summary>
     /// The metadata of every document in the collections whose names match the pattern ("*" for all).
     /// </summary>
     public async IAsyncEnumerable<DocumentMetadata> GetMetadataAsync(string collectionPattern, DocumentQuery query, [EnumeratorCancellation] CancellationToken cancellationToken = default)

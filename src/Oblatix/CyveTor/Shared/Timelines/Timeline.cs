@@ -1,0 +1,23 @@
+namespace Oblatix.CyveTor.Shared.Timelines;
+
+public record Timeline
+{
+    public string TimelineKey { get; init; } = "";
+
+    public TimelineOwner? Owner { get; init; }
+
+    public int? OwnerId => Owner?.UserId;
+}
+
+public record TimelineOwner
+{
+    public TimelineOwner(int userId, int? organizationId = null)
+    {
+        UserId = userId;
+        OrganizationId = organizationId;
+    }
+
+    public int UserId { get; init; }
+
+    public int? OrganizationId { get; init; }
+}

@@ -1,0 +1,17 @@
+namespace Oblatix.CyveTor.Shared.Users;
+
+public enum ServerUserOperation
+{
+    ReadDetails,
+    ChangeOwnPassword,
+    EditDetails,
+    EditDisplayName,
+    DeleteOrRestore,
+    Deactivate,
+    ChangePassword,
+    ChangeUserName,
+    UpgradeToWindowsUser,
+    ResetPassword,
+    ResetPasswordHard,
+    CanResetPasswordHard,
+}

@@ -1,0 +1,5 @@
+namespace Oblatix.CyveTor.Shared.Users;
+
+public class UserNotFoundException : Exception
+{
+}
