@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.ClientSettings.Dto;
+using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
 
 namespace Oblatix.CyveTor.Server;
@@ -19,6 +20,22 @@ public static class ClientSettingsHelper
         if (string.IsNullOrWhiteSpace(licensing.License))
         {
             throw new ArgumentException("The licence is missing.", nameof(licensing));
+        }
+    }
+
+    /// <summary>
+    /// A server URL must be absolute; without content there is nothing to check unless it is required.
+    /// </summary>
+    public static void ValidateObject(DeploymentFileDto? content, bool allowMissing)
+    {
+        if (content is null && !allowMissing)
+        {
+            throw new InvalidOperationException("There are no deployment settings.");
+        }
+
+        if (content?.Server?.Url is { } url && !Uri.IsWellFormedUriString(url, UriKind.Absolute))
+        {
+            throw new OperationValidationException($"Invalid server URL: {url}");
         }
     }
 

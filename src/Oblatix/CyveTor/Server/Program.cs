@@ -1,6 +1,8 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Microsoft.ApplicationInsights.AspNetCore.Extensions;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Mvc;
 using Oblatix.CyveTor.Server;
 using Oblatix.CyveTor.Server.ActiveDirectory;
 using Oblatix.CyveTor.Server.AppInsights;
@@ -16,6 +18,7 @@ using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Users;
+using Oblatix.CyveTor.Server.Users.Filtering;
 using Oblatix.CyveTor.Server.Ui;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.DocumentDb;
@@ -45,6 +48,9 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
     container.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
     container.RegisterType<TimelineService>().As<ITimelineService>().SingleInstance();
     container.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
+    container.RegisterType<UserAccessor>().As<IUserAccessor>().As<IAuthorizationTokenAccessor>().SingleInstance();
+    container.RegisterType<TeamMembersChecker>();
+    container.RegisterType<VisibleUsersChecker>();
     container.RegisterType<UserContextScopeFactory>().As<IUserContextScopeFactory>().SingleInstance();
     container.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
     container.RegisterTypes(typeof(ServerRoleDatabase), typeof(TeamDatabase), typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase),
@@ -54,8 +60,11 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
     container.RegisterActiveDirectory();
 });
 
-builder.Services.AddControllers(options => options.OutputFormatters.Insert(0, UiRequestJsonOutputFormatter.Default));
-builder.Services.AddAuthentication();
+builder.Services.AddControllers(options => options.Filters.Add<ExceptionStatusCodeFilter>()).AddNewtonsoftJson();
+// After the Newtonsoft JSON setup, which takes the System.Text.Json formatters out.
+builder.Services.Configure<MvcOptions>(options => options.OutputFormatters.Insert(0, UiRequestJsonOutputFormatter.Default));
+builder.Services.AddHttpContextAccessor();
+builder.Services.AddAuthentication(BasicSignInHandler.SchemeName).AddScheme<AuthenticationSchemeOptions, BasicSignInHandler>(BasicSignInHandler.SchemeName, null);
 
 // No connection string is set and nothing probes the host, so no telemetry leaves the machine.
 builder.Services.AddApplicationInsightsTelemetry(new ApplicationInsightsServiceOptions

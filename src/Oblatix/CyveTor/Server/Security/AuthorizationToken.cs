@@ -5,5 +5,29 @@ namespace Oblatix.CyveTor.Server.Security;
 /// </summary>
 public class AuthorizationToken
 {
-    public static AuthorizationToken NotSet { get; } = new();
+    private readonly IReadOnlySet<Operation> _operations;
+
+    public AuthorizationToken(IEnumerable<Operation> operations)
+    {
+        _operations = operations.ToHashSet();
+    }
+
+    public static AuthorizationToken NotSet { get; } = new([]);
+
+    public bool IsAuthorized(Operation operation) => _operations.Contains(operation);
+
+    public void AssertAuthorized(Operation operation)
+    {
+        if (!IsAuthorized(operation))
+        {
+            throw new OperationNotAuthorizedException($"Not authorized for {operation}.");
+        }
+    }
+}
+
+public class OperationNotAuthorizedException : Exception
+{
+    public OperationNotAuthorizedException(string message) : base(message)
+    {
+    }
 }

@@ -1,3 +1,5 @@
+using Oblatix.CyveTor.Shared.Screenshots.Settings;
+
 namespace Oblatix.CyveTor.Shared.AppSettings;
 
 public static class GlobalAppSettingsSnapshotExtensions
@@ -14,6 +16,12 @@ public static class GlobalAppSettingsSnapshotExtensions
     public static List<CustomWorkTime> GetWorkTimeCustomWorkTime(this IGlobalAppSettingsSnapshot settings) => settings.Get<List<CustomWorkTime>>("workTime.customWorkTime") ?? [];
 
     public static void SetWorkTimeCustomWorkTime(this IGlobalAppSettingsUpdater updater, List<CustomWorkTime> customWorkTime) => updater.Set("workTime.customWorkTime", customWorkTime);
+
+    public static ScreenshotsSettings GetScreenshotsSettings(this IGlobalAppSettingsSnapshot settings) => settings.Get<ScreenshotsSettings>("screenshots") ?? new(false, null, null, null, false);
+
+    public static void SetScreenshotsSettings(this IGlobalAppSettingsUpdater updater, ScreenshotsSettings screenshotsSettings) => updater.Set("screenshots", screenshotsSettings);
+
+    public static void SetScreenshotsEnabled(this IGlobalAppSettingsUpdater updater, bool enabled) => updater.Set("screenshots.enabled", enabled);
 
     public static void SetClientSettings(this IGlobalAppSettingsUpdater updater, ClientSettings clientSettings) => updater.Set("clientSettings", clientSettings);
 }

@@ -37,7 +37,7 @@ public class LicenseController : Controller
         if (license == null) return null;
 
         // A trial exposes only its quantity, never a name or key.
-        if (license.LicenseId.Kind == LicenseKind.Trial)
+        if (license.LicenseId.Kind == TagKind.AllHostnamesValid)
         {
             return new LicenseViewModel
             {

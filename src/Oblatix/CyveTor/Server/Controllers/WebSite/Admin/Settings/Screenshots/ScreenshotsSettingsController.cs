@@ -1,11 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Users;
-using Oblatix.CyveTor.Server.Controllers.WebSite.Security;
 using Oblatix.CyveTor.Server.Security;
-using Oblatix.CyveTor.Server.UiHandlers.Admin.Settings.Users;
-using Oblatix.CyveTor.Server.UiHandlers.ControllerLogics;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Screenshots;
 using Oblatix.CyveTor.Shared.Screenshots.Settings;
