@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Mvc;
 using Oblatix.CyveTor.Server;
 using Oblatix.CyveTor.Server.ActiveDirectory;
 using Oblatix.CyveTor.Server.AppInsights;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Notifications;
@@ -15,6 +16,7 @@ using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignme
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Server.Users;
@@ -26,6 +28,7 @@ using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.Multitenancy;
 using Oblatix.CyveTor.Shared.Security;
 using Oblatix.CyveTor.Shared.Timelines;
+using Oblatix.CyveTor.Shared.Timelines.Locking;
 using Oblatix.CyveTor.Shared.Users;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -55,7 +58,8 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
     container.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
     container.RegisterTypes(typeof(ServerRoleDatabase), typeof(TeamDatabase), typeof(LeaveService), typeof(LeaveTypeDatabase), typeof(AnnualLeaveDatabase),
         typeof(NotificationService), typeof(TagCombinationListDatabase), typeof(AssignmentUpdaterFactory), typeof(ScreenshotsDiagnosticsService),
-        typeof(PasswordHasher), typeof(TokenGenerator)).SingleInstance();
+        typeof(PasswordHasher), typeof(TokenGenerator), typeof(ServerTagTimelineService), typeof(TagImportService), typeof(TimelineLockService)).SingleInstance();
+    container.RegisterModule<MyTimelinesModule>();
     container.RegisterInstance(TimeProvider.System);
     container.RegisterActiveDirectory();
 });

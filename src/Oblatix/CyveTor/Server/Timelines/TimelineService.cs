@@ -10,7 +10,7 @@ namespace Oblatix.CyveTor.Server.Timelines;
 /// </summary>
 public class TimelineService : ITimelineService
 {
-    private const string Collection = "timelines";
+    public const string Collection = "timelines";
     private readonly DocumentDatabase _documentDatabase;
     private readonly ILogger<TimelineService> _logger;
 
@@ -19,6 +19,9 @@ public class TimelineService : ITimelineService
         _documentDatabase = documentDatabase;
         _logger = logger;
     }
+
+    public Task<Timeline?> GetTimelineAsync(string timelineKey, CancellationToken cancellationToken) =>
+        _documentDatabase.GetAsync<Timeline>(Collection, timelineKey, cancellationToken);
 
     public async Task<IEnumerable<Timeline>> GetTimelinesAsync(CancellationToken cancellationToken) =>
         await _documentDatabase.GetAllAsync<Timeline>(Collection, cancellationToken).ConfigureAwait(false);

@@ -4,6 +4,8 @@ namespace Oblatix.CyveTor.Shared.Timelines;
 
 public interface ITimelineService
 {
+    Task<Timeline?> GetTimelineAsync(string timelineKey, CancellationToken cancellationToken);
+
     Task<IEnumerable<Timeline>> GetTimelinesAsync(CancellationToken cancellationToken);
 
     Task DeleteTimelineAsync(string timelineKey, string reason, int? deletedByUserId, CancellationToken cancellationToken);

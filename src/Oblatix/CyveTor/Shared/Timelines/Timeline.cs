@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace Oblatix.CyveTor.Shared.Timelines;
 
 public record Timeline
@@ -6,7 +8,12 @@ public record Timeline
 
     public TimelineOwner? Owner { get; init; }
 
+    [JsonIgnore]
     public int? OwnerId => Owner?.UserId;
+
+    public string? SchemaName { get; init; }
+
+    public IReadOnlyList<string> Tags { get; init; } = [];
 }
 
 public record TimelineOwner
