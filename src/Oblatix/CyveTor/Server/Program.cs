@@ -11,6 +11,7 @@ using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.Plugins.CyveTorWebPlugin;
 using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
+using Oblatix.CyveTor.Server.PrimaryTeams;
 using Oblatix.CyveTor.Server.ProductivityAndCategories.AutomaticCategoryAssignment.WebCat.ApiKeyProvider;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Security;
@@ -25,6 +26,7 @@ using Oblatix.CyveTor.Shared.DocumentDb;
 using Oblatix.CyveTor.Shared.Mediator;
 using Oblatix.CyveTor.Shared.Multitenancy;
 using Oblatix.CyveTor.Shared.Security;
+using Oblatix.CyveTor.Shared.StartupServices;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
 
@@ -58,7 +60,11 @@ builder.Host.ConfigureContainer<ContainerBuilder>(container =>
         typeof(PasswordHasher), typeof(TokenGenerator)).SingleInstance();
     container.RegisterInstance(TimeProvider.System);
     container.RegisterActiveDirectory();
+    container.Register(a => a.Resolve<TeamDatabase>().Saved);
+    container.RegisterPrimaryTeams();
+    container.RegisterType<PrimaryTeamsStartupService>().As<IStartupService>().SingleInstance();
 });
+builder.Services.AddHostedService<StartupServicesHost>();
 
 builder.Services.AddControllers(options => options.Filters.Add<ExceptionStatusCodeFilter>()).AddNewtonsoftJson();
 // After the Newtonsoft JSON setup, which takes the System.Text.Json formatters out.

@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Shared.StartupServices;
+
+public enum StartupServiceStartResult
+{
+    Started,
+}
