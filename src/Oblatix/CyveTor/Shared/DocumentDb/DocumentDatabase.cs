@@ -48,7 +48,18 @@ public class DocumentDatabase
     {
         var path = GetPath(collection, id);
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        await File.WriteAllBytesAsync(path, JsonSerializer.SerializeToUtf8Bytes(document, Options), cancellationToken).ConfigureAwait(false);
+        // Written beside the document and moved over it, so that a reader at the same time gets the
+        // old or the new document, never an empty or half-written one.
+        var temporary = $"{path}.{Guid.NewGuid():N}.tmp";
+        try
+        {
+            await File.WriteAllBytesAsync(temporary, JsonSerializer.SerializeToUtf8Bytes(document, Options), cancellationToken).ConfigureAwait(false);
+            File.Move(temporary, path, overwrite: true);
+        }
+        finally
+        {
+            File.Delete(temporary);
+        }
     }
 
     public Task DeleteAsync(string collection, string id, CancellationToken cancellationToken = default)
