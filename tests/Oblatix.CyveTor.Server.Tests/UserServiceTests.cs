@@ -172,6 +172,8 @@ public class UserServiceTests
         // The owned objects go; team memberships, custom work time, screenshots and settings stay.
         await users.DeleteAsync(bob.UserId, default);
         Assert.Equal(["Documents/teams/1.json", "work time", "screenshots", "setting x"], await ReferencesAsync(f, bob));
+        // A new user never gets the id of a removed one.
+        Assert.Equal(carol.UserId + 1, (await CreateAsync(f, "dan@x.org")).UserId);
     }
 
     [Fact]

@@ -5,7 +5,7 @@ public interface IUserDatabase
     Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken);
 
     /// <summary>
-    /// Stores the user; a new user (id 0) gets the next free id.
+    /// Stores the user; a new user (id 0) gets the next id, never one a removed user had.
     /// </summary>
     Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken);
 

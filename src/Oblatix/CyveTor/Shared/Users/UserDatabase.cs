@@ -29,8 +29,11 @@ public class UserDatabase : IUserDatabase
         {
             if (user.UserId == 0)
             {
+                // The last id handed out is kept, so the id of a removed user is never given again.
                 var users = await _documentDatabase.GetAllAsync<ServerUser>(Collection, cancellationToken).ConfigureAwait(false);
-                user = user with { UserId = users.Select(a => a.UserId).DefaultIfEmpty().Max() + 1 };
+                var lastId = await _documentDatabase.GetAsync<int?>("sequences", Collection, cancellationToken).ConfigureAwait(false) ?? 0;
+                user = user with { UserId = Math.Max(lastId, users.Select(a => a.UserId).DefaultIfEmpty().Max()) + 1 };
+                await _documentDatabase.SaveAsync("sequences", Collection, user.UserId, cancellationToken).ConfigureAwait(false);
             }
 
             await _documentDatabase.SaveAsync(Collection, user.UserId.ToString(), user, cancellationToken).ConfigureAwait(false);
