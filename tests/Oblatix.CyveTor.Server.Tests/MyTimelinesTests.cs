@@ -1,6 +1,4 @@
 using System.Net;
-using System.Net.Http.Headers;
-using System.Text;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.ServerTagging;
 using Oblatix.CyveTor.Shared.DocumentDb;
@@ -15,8 +13,7 @@ public class MyTimelinesTests
     public async Task TimelineIsMergedIntoItsOwnersServerTagTimeline()
     {
         using var factory = new ServerFactory();
-        var client = factory.CreateClient();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:x")));
+        var client = factory.CreateClient("admin");
         Task<HttpResponseMessage> MergeAsync(string key) => client.PostAsync("ui-api/myTimelines/merge?sourceTimelineKey=" + key, null);
         Assert.Equal(HttpStatusCode.NotFound, (await MergeAsync("unknown")).StatusCode);
 
@@ -35,7 +32,7 @@ public class MyTimelinesTests
         Assert.Null(await timelines.GetTimelineAsync("laptop", default));
         Assert.NotNull(await timelines.GetTimelineAsync("orphan", default));
 
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("bob:x")));
+        client = factory.CreateClient("bob");
         Assert.Equal(HttpStatusCode.Forbidden, (await MergeAsync("orphan")).StatusCode);
     }
 }

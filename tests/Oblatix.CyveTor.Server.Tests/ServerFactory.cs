@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.Net.Http.Headers;
+using System.Text;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
@@ -26,6 +28,16 @@ public sealed class ServerFactory : WebApplicationFactory<Program>, ILoggerProvi
     public string DataDir { get; }
 
     public ConcurrentQueue<string> Logs { get; } = new();
+
+    /// <summary>
+    /// A client that signs in with HTTP Basic credentials as the user.
+    /// </summary>
+    public HttpClient CreateClient(string username)
+    {
+        var client = CreateClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":x")));
+        return client;
+    }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {

@@ -1,7 +1,5 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Oblatix.CyveTor.Server.Security;
@@ -16,13 +14,6 @@ namespace Oblatix.CyveTor.Server.Tests;
 
 public class SettingsControllersTests
 {
-    private static HttpClient SignedIn(ServerFactory factory, string username)
-    {
-        var client = factory.CreateClient();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":x")));
-        return client;
-    }
-
     private static async Task<JsonElement> GetJsonAsync(HttpClient client, string url)
     {
         var response = await client.GetAsync(url);
@@ -36,7 +27,7 @@ public class SettingsControllersTests
         using var factory = new ServerFactory();
         Assert.Equal(HttpStatusCode.Unauthorized, (await factory.CreateClient().GetAsync("ui-api/license")).StatusCode);
 
-        var admin = SignedIn(factory, "admin");
+        var admin = factory.CreateClient("admin");
         await GetJsonAsync(admin, "ui-api/license");
         await GetJsonAsync(admin, "ui-api/license");
 
@@ -48,7 +39,7 @@ public class SettingsControllersTests
     public async Task AdministratorReadsStoresAndChecksTheLicence()
     {
         using var factory = new ServerFactory();
-        var admin = SignedIn(factory, "admin");
+        var admin = factory.CreateClient("admin");
         Assert.Equal(JsonValueKind.Null, (await GetJsonAsync(admin, "ui-api/license")).ValueKind);
 
         Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync("ui-api/license", new { licenseType = "trial" })).StatusCode);
@@ -68,8 +59,8 @@ public class SettingsControllersTests
     public async Task UserWithoutEditSettingsSeesNoLicenceAndCannotStoreOne()
     {
         using var factory = new ServerFactory();
-        await SignedIn(factory, "admin").PostAsJsonAsync("ui-api/license", new { licenseType = "trial" });
-        var bob = SignedIn(factory, "bob");
+        await factory.CreateClient("admin").PostAsJsonAsync("ui-api/license", new { licenseType = "trial" });
+        var bob = factory.CreateClient("bob");
 
         Assert.Equal(JsonValueKind.Null, (await GetJsonAsync(bob, "ui-api/license")).ValueKind);
         Assert.Equal(JsonValueKind.Null, (await GetJsonAsync(bob, "ui-api/license/check?licenseName=a&licenseKey=b")).GetProperty("errorMessage").ValueKind);
@@ -80,7 +71,7 @@ public class SettingsControllersTests
     public async Task ScreenshotsSettingsAreSavedAndRead()
     {
         using var factory = new ServerFactory();
-        var admin = SignedIn(factory, "admin");
+        var admin = factory.CreateClient("admin");
         await admin.PostAsync("ui-api/screenshotsSettings?screenshotsEnabled=true&path=/srv/shots&isPathDefault=false&daysLimitValue=30", null);
         var settings = await GetJsonAsync(admin, "ui-api/screenshotsSettings");
         Assert.Equal((true, "/srv/shots", 30), (settings.GetProperty("enabled").GetBoolean(), settings.GetProperty("dir").GetString(), settings.GetProperty("keepDays").GetInt32()));
@@ -91,7 +82,7 @@ public class SettingsControllersTests
         await admin.PostAsync("ui-api/screenshotsSettings?screenshotsEnabled=false", null);
         Assert.False((await GetJsonAsync(admin, "ui-api/screenshotsSettings")).GetProperty("enabled").GetBoolean());
 
-        var bob = SignedIn(factory, "bob");
+        var bob = factory.CreateClient("bob");
         Assert.Equal(HttpStatusCode.Forbidden, (await bob.GetAsync("ui-api/screenshotsSettings")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await bob.PostAsync("ui-api/screenshotsSettings?screenshotsEnabled=true", null)).StatusCode);
     }
@@ -100,7 +91,7 @@ public class SettingsControllersTests
     public async Task ScreenshotsSettingsUnderOpenIdConnectShowOnlyEnabledAndDoNotChange()
     {
         using var factory = new ServerFactory(null, ("Settings:authenticationType", "OpenIdConnect"), ("Settings:screenshots:enabled", "true"), ("Settings:screenshots:keepDays", "5"));
-        var admin = SignedIn(factory, "admin");
+        var admin = factory.CreateClient("admin");
         await admin.PostAsync("ui-api/screenshotsSettings?screenshotsEnabled=false", null);
         var settings = await GetJsonAsync(admin, "ui-api/screenshotsSettings");
         Assert.True(settings.GetProperty("enabled").GetBoolean());
@@ -111,19 +102,19 @@ public class SettingsControllersTests
     public async Task SetupFileIsReadValidatedAndDownloaded()
     {
         using var factory = new ServerFactory(null, ("Settings:deployment:server:url", "https://tracker.example.org"));
-        var admin = SignedIn(factory, "admin");
+        var admin = factory.CreateClient("admin");
         Assert.Equal("https://tracker.example.org", (await GetJsonAsync(admin, "ui-api/setup")).GetProperty("server").GetProperty("url").GetString());
 
         var download = await admin.PostAsync("ui-api/setup", null);
         Assert.Equal("CyveTorTrackerSettings.json", download.Content.Headers.ContentDisposition?.FileName);
         Assert.Equal("forbid", JsonDocument.Parse(await download.Content.ReadAsStringAsync()).RootElement.GetProperty("_override").GetString());
 
-        Assert.Equal(HttpStatusCode.Forbidden, (await SignedIn(factory, "bob").GetAsync("ui-api/setup")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await factory.CreateClient("bob").GetAsync("ui-api/setup")).StatusCode);
 
         using var invalid = new ServerFactory(null, ("Settings:deployment:server:url", "not a url"));
-        Assert.Equal(HttpStatusCode.BadRequest, (await SignedIn(invalid, "admin").GetAsync("ui-api/setup")).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await invalid.CreateClient("admin").GetAsync("ui-api/setup")).StatusCode);
         using var blank = new ServerFactory();
-        var defaults = JsonDocument.Parse(await (await SignedIn(blank, "admin").PostAsync("ui-api/setup", null)).Content.ReadAsStringAsync()).RootElement;
+        var defaults = JsonDocument.Parse(await (await blank.CreateClient("admin").PostAsync("ui-api/setup", null)).Content.ReadAsStringAsync()).RootElement;
         Assert.Equal("http://localhost", defaults.GetProperty("server").GetProperty("url").GetString());
     }
 
@@ -131,7 +122,7 @@ public class SettingsControllersTests
     public async Task CheckUserTellsValidLockedAndInvalid()
     {
         using var factory = new ServerFactory();
-        var admin = SignedIn(factory, "admin");
+        var admin = factory.CreateClient("admin");
         await factory.Services.GetRequiredService<UserService>().CreateUserAsync(new CyveTorUser("locked@example.org", lockSecret: "secret"), default);
 
         async Task<string?> CheckAsync(HttpClient client, string name) => (await GetJsonAsync(client, "ui-api/setup/checkUser?clientUsername=" + Uri.EscapeDataString(name))).GetString();
@@ -141,7 +132,7 @@ public class SettingsControllersTests
         Assert.Equal("Invalid", await CheckAsync(admin, ""));
 
         using var windows = new ServerFactory(null, ("Settings:authenticationType", "Windows"));
-        Assert.Equal("Invalid", await CheckAsync(SignedIn(windows, "admin"), @"DOMAIN\name"));
+        Assert.Equal("Invalid", await CheckAsync(windows.CreateClient("admin"), @"DOMAIN\name"));
         Assert.Contains(windows.Logs, a => a.StartsWith(@"Error checking user DOMAIN\name"));
     }
 
