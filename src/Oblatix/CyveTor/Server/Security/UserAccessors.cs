@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.Http;
-using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Roles;
+using Oblatix.CyveTor.Server.Security.ServerRoles;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.Users;
 
@@ -50,8 +50,7 @@ public class UserAccessor : IUserAccessor, IAuthorizationTokenAccessor
                 return AuthorizationToken.NotSet;
             }
 
-            var roles = _globalAppSettings.GetSnapshot().Get<RoleModel[]>("serverRoles") ?? [];
-            return roles.Any(a => a.Name == "Administrators" && a.Users?.Contains(user.Username, StringComparer.OrdinalIgnoreCase) == true)
+            return ServerRoleDatabase.GetRoles(_globalAppSettings.GetSnapshot()).Any(a => a.Name == "Administrators" && ServerRoleDatabase.IsMember(a, user.Username))
                 ? new AuthorizationToken(Enum.GetValues<Operation>())
                 : AuthorizationToken.NotSet;
         }

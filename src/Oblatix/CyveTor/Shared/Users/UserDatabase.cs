@@ -57,19 +57,17 @@ public class UserDatabase : IUserDatabase
         return users.Select(a => (int?)a.UserId);
     }
 
-    public async Task RenameAsync(int userId, string newName, CancellationToken cancellationToken)
-    {
-        foreach (var user in await GetAsync(UserDatabaseQuery.All.WithUserId(userId), cancellationToken).ConfigureAwait(false))
-        {
-            await SaveAsync(user with { DisplayName = newName }, cancellationToken).ConfigureAwait(false);
-        }
-    }
+    public Task RenameAsync(int userId, string newName, CancellationToken cancellationToken) =>
+        ChangeAsync(userId, a => a with { DisplayName = newName }, cancellationToken);
 
-    public async Task SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken)
+    public Task SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken) =>
+        ChangeAsync(userId, a => a.SetPrimaryTeamId(primaryTeamId), cancellationToken);
+
+    private async Task ChangeAsync(int userId, Func<ServerUser, ServerUser> change, CancellationToken cancellationToken)
     {
         foreach (var user in await GetAsync(UserDatabaseQuery.All.WithUserId(userId), cancellationToken).ConfigureAwait(false))
         {
-            await SaveAsync(user.SetPrimaryTeamId(primaryTeamId), cancellationToken).ConfigureAwait(false);
+            await SaveAsync(change(user), cancellationToken).ConfigureAwait(false);
         }
     }
 }

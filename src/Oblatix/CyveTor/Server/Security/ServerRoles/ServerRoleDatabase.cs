@@ -9,6 +9,8 @@ namespace Oblatix.CyveTor.Server.Security.ServerRoles;
 /// </summary>
 public class ServerRoleDatabase
 {
+    private const string RolesPath = "serverRoles";
+    private const StringComparison NameComparison = StringComparison.OrdinalIgnoreCase;
     private readonly GlobalAppSettings _globalAppSettings;
     private readonly IUserDatabase _userDatabase;
 
@@ -22,16 +24,23 @@ public class ServerRoleDatabase
     {
         var user = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserId(userId) with { IncludeMarkedAsDeleted = true }, cancellationToken).ConfigureAwait(false)).SingleOrDefault();
         using var updater = await _globalAppSettings.GetUpdaterForGlobalScopeAsync(cancellationToken).ConfigureAwait(false);
-        var roles = updater.Get<RoleModel[]>("serverRoles") ?? [];
-        if (user != null && roles.Any(a => a.Users?.Contains(user.Username, StringComparer.OrdinalIgnoreCase) == true))
+        var roles = GetRoles(updater);
+        if (user != null && roles.Any(a => IsMember(a, user.Username)))
         {
             foreach (var role in roles)
             {
-                role.Users = role.Users?.Where(a => !a.Equals(user.Username, StringComparison.OrdinalIgnoreCase)).ToArray();
+                role.Users = role.Users?.Where(a => !a.Equals(user.Username, NameComparison)).ToArray();
             }
 
-            updater.Set("serverRoles", roles);
+            updater.Set(RolesPath, roles);
             await updater.CommitAsync(cancellationToken).ConfigureAwait(false);
         }
     }
+
+    public static RoleModel[] GetRoles(IGlobalAppSettingsSnapshot settings) => settings.Get<RoleModel[]>(RolesPath) ?? [];
+
+    /// <summary>
+    /// User names are compared without regard to case.
+    /// </summary>
+    public static bool IsMember(RoleModel role, string username) => role.Users?.Any(a => a.Equals(username, NameComparison)) == true;
 }
