@@ -1,6 +1,10 @@
 using System.Net;
 using System.Text;
 using System.Xml;
+using System.Collections.Concurrent;
+using Microsoft.ApplicationInsights;
+using Microsoft.ApplicationInsights.Channel;
+using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.ApplicationInsights.WindowsServer.TelemetryChannel;
 using Microsoft.AspNetCore.DataProtection;
@@ -61,6 +65,25 @@ public class FoundationTests
             Assert.InRange(exclusions, 0, processors.IndexOf(typeof(SamplingTelemetryProcessor)) - 1);
         }
 
+        // Every item of each excluded type passes; other types are still sampled.
+        using (var excluded = new ServerFactory(null, ("AppInsightsSamplingSettings:Percentage", "25"),
+            ("AppInsightsSamplingSettings:ExcludedTypes:0", "Event"), ("AppInsightsSamplingSettings:ExcludedTypes:1", "Dependency")))
+        {
+            var configuration = excluded.Services.GetRequiredService<TelemetryConfiguration>();
+            var channel = new CountingChannel();
+            configuration.DefaultTelemetrySink.TelemetryChannel = channel;
+            var client = new TelemetryClient(configuration);
+            for (var i = 0; i < 400; i++)
+            {
+                client.TrackEvent("e");
+                client.TrackDependency("test", "d", "", DateTimeOffset.Now, TimeSpan.Zero, true);
+                client.TrackTrace("t");
+            }
+
+            Assert.Equal((400, 400), (channel.Sent.Count(a => a is EventTelemetry { Name: "e" }), channel.Sent.Count(a => a is DependencyTelemetry { Name: "d" })));
+            Assert.InRange(channel.Sent.Count(a => a is TraceTelemetry { Message: "t" }), 1, 399);
+        }
+
         foreach (var percentage in new string?[] { null, "150" })
         {
             using var unsampled = new ServerFactory(null, ("AppInsightsSamplingSettings:Percentage", percentage));
@@ -76,5 +99,16 @@ public class FoundationTests
         using var stream = new MemoryStream();
         await new[] { new { Name = "a", Count = 1 }, new { Name = "b", Count = 2 } }.ToAsyncEnumerable().WriteToNdJsonStreamAsync(stream);
         Assert.Equal("{\"name\":\"a\",\"count\":1}\n{\"name\":\"b\",\"count\":2}\n", Encoding.UTF8.GetString(stream.ToArray()));
+    }
+
+    // Keeps what reaches the end of the telemetry chain.
+    private sealed class CountingChannel : ITelemetryChannel
+    {
+        public ConcurrentQueue<ITelemetry> Sent { get; } = new();
+        public bool? DeveloperMode { get; set; }
+        public string? EndpointAddress { get; set; }
+        public void Send(ITelemetry item) => Sent.Enqueue(item);
+        public void Flush() { }
+        public void Dispose() { }
     }
 }

@@ -15,7 +15,9 @@ public class MyTimelinesTests
         using var factory = new ServerFactory();
         var client = factory.CreateClient("admin");
         Task<HttpResponseMessage> MergeAsync(string key) => client.PostAsync("ui-api/myTimelines/merge?sourceTimelineKey=" + key, null);
-        Assert.Equal(HttpStatusCode.NotFound, (await MergeAsync("unknown")).StatusCode);
+        // A key that cannot name a document names no timeline.
+        foreach (var key in new[] { "unknown", "", "a%2Fb" })
+            Assert.Equal(HttpStatusCode.NotFound, (await MergeAsync(key)).StatusCode);
 
         var adminId = (await factory.Services.GetRequiredService<IUserDatabase>().GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey("CyveTor", "admin"), default)).Single().UserId;
         var documents = factory.Services.GetRequiredService<DocumentDatabase>();

@@ -107,6 +107,11 @@ public class UserServiceTests
 
         Assert.Equal(await users.SetPrimaryTeamAsync(bob.UserId, 7, default), await Stored(f, bob) with { PrimaryTeamId = 7 });
         Assert.Equal(await users.DeactivateAsync(anna, default), await Stored(f, anna) with { Archived = true });
+        // A user marked as deleted comes back deactivated; an unknown user is not found.
+        await db.SaveAsync((await Stored(f, carol))!.Delete(), default);
+        var back = await users.DeactivateAsync(carol, default);
+        Assert.Equal((back, false, true), (await Stored(f, carol), back?.Deleted, back?.Archived));
+        Assert.Null(await users.DeactivateAsync(carol with { UserKey = "nobody@x.org" }, default));
     }
 
     [Fact]

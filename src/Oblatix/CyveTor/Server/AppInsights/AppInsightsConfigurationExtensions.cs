@@ -32,9 +32,9 @@ public static class AppInsightsConfigurationExtensions
 				builder.Use(next => new ExtendedSamplingTelemetryProcessor(next, settings.ExcludedCategories, settings.ExcludedMinSeverityLevel));
 			}
 
-			// The sampling processor takes excluded telemetry types as one comma-separated string,
-			// for example "Event,Exception".
-			var excludedTypes = settings.ExcludedTypes == null ? null : string.Join(",", settings.ExcludedTypes);
+			// The sampling processor takes excluded telemetry types as one semicolon-separated string,
+			// for example "Event;Exception".
+			var excludedTypes = settings.ExcludedTypes == null ? null : string.Join(";", settings.ExcludedTypes);
 			builder
 				.UseSampling(settings.Percentage!.Value, excludedTypes)
 				.Build();

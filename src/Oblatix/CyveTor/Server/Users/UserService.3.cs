@@ -49,7 +49,7 @@ public partial class UserService : IUserService
 
     public async Task<ServerUser?> DeactivateAsync(ServerUser serverUser, CancellationToken cancellationToken)
     {
-        var user = (await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(serverUser.UserType, serverUser.UserKey), cancellationToken).ConfigureAwait(false))
+        var user = (await _userDatabase.GetAsync((UserDatabaseQuery.All with { IncludeMarkedAsDeleted = true }).WithUserTypeAndKey(serverUser.UserType, serverUser.UserKey), cancellationToken).ConfigureAwait(false))
             .SingleOrDefault();
         if (user == null) return null;
         user = user.Deactivate();

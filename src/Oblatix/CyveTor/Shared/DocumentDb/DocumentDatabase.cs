@@ -20,6 +20,12 @@ public class DocumentDatabase
 
     public async Task<T?> GetAsync<T>(string collection, string id, CancellationToken cancellationToken = default)
     {
+        // An id that cannot name a document names none that is there.
+        if (!IsValidId(id))
+        {
+            return default;
+        }
+
         var path = GetPath(collection, id);
         if (!File.Exists(path))
         {
@@ -106,13 +112,16 @@ public class DocumentDatabase
 
     private string GetPath(string collection, string id)
     {
-        if (id.Length == 0 || id.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || id is "." or "..")
+        if (!IsValidId(id))
         {
             throw new ArgumentException($"Invalid document id: {id}", nameof(id));
         }
 
         return Path.Combine(_root, collection, id + ".json");
     }
+
+    private static bool IsValidId(string? id) =>
+        !string.IsNullOrEmpty(id) && id.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && id is not ("." or "..");
 }
 
 public record DocumentMetadata(string Collection, string Id, DateTime? UpdatedUtcTime);
