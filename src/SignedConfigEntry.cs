@@ -182,10 +182,10 @@ internal class SignedConfigEntry
 
         XmlCryptoHelper.xcf(this.SigningProvider, writer, StringLookup.yyn(36733), includeSecrets);
         // Reading PublicKeyBlob and PrivateKeyBlob here goes through the lazy getters, so writing
-        // can trigger key generation, and both blobs are written whether or not includeSecrets is
-        // set.
+        // can trigger key generation; the private blob is written only with includeSecrets.
         writer.WriteElementString(StringLookup.yyn(36713), Convert.ToBase64String(this.PublicKeyBlob));
-        writer.WriteElementString(StringLookup.yyn(36677), Convert.ToBase64String(this.PrivateKeyBlob));
+        if (includeSecrets)
+            writer.WriteElementString(StringLookup.yyn(36677), Convert.ToBase64String(this.PrivateKeyBlob));
         writer.WriteElementString(StringLookup.yyn(36697), this.Level.ToString(CultureInfo.InvariantCulture));
         // Only non-default values are written for IsEnabled, Kind and IsActive; on load a missing
         // element leaves the field at the value set by the constructor.

@@ -17,6 +17,14 @@ public class LicenceTests
     }
 
     [Fact]
+    public void SignedConfigEntryWritesItsPrivateKeyOnlyWithSecrets()
+    {
+        var entry = new SignedConfigEntry { Title = "t" };
+        Assert.Contains(StringLookup.yyn(36677), entry.ToXmlString(true));
+        Assert.DoesNotContain(StringLookup.yyn(36677), entry.ToXmlString(false));
+    }
+
+    [Fact]
     public async Task LicenceIsReadAsNoneTrialOrUnknownKey()
     {
         using var factory = new ServerFactory();

@@ -109,7 +109,9 @@ public class SettingsControllersTests
         Assert.Equal("CyveTorTrackerSettings.json", download.Content.Headers.ContentDisposition?.FileName);
         Assert.Equal("forbid", JsonDocument.Parse(await download.Content.ReadAsStringAsync()).RootElement.GetProperty("_override").GetString());
 
-        Assert.Equal(HttpStatusCode.Forbidden, (await factory.CreateClient("bob").GetAsync("ui-api/setup")).StatusCode);
+        var bob = factory.CreateClient("bob");
+        Assert.Equal(HttpStatusCode.Forbidden, (await bob.GetAsync("ui-api/setup")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await bob.PostAsync("ui-api/setup", null)).StatusCode);
 
         using var invalid = new ServerFactory(null, ("Settings:deployment:server:url", "not a url"));
         Assert.Equal(HttpStatusCode.BadRequest, (await invalid.CreateClient("admin").GetAsync("ui-api/setup")).StatusCode);
@@ -130,6 +132,7 @@ public class SettingsControllersTests
         Assert.Equal("Locked", await CheckAsync(admin, "locked@example.org"));
         Assert.Equal("Invalid", await CheckAsync(admin, "nobody"));
         Assert.Equal("Invalid", await CheckAsync(admin, ""));
+        Assert.Equal(HttpStatusCode.Forbidden, (await factory.CreateClient("bob").GetAsync("ui-api/setup/checkUser?clientUsername=admin")).StatusCode);
 
         using var windows = new ServerFactory(null, ("Settings:authenticationType", "Windows"));
         Assert.Equal("Invalid", await CheckAsync(windows.CreateClient("admin"), @"DOMAIN\name"));

@@ -169,16 +169,19 @@ public class UserServiceTests
         Assert.Equal(["Documents/leaveTypes/11.json", "Documents/tagCombinationLists/11.json"], await ReferencesAsync(f, ann));
         Assert.Equal(["Documents/leaveTypes/13.json", "Documents/tagCombinationLists/13.json"], await ReferencesAsync(f, carol));
 
-        // Only what user id 0 holds belongs to no user here.
+        // What user id 0 and the users marked as deleted hold goes; the deleted user's record too.
+        var dan = await Get<IUserDatabase>(f).SaveAsync((await CreateAsync(f, "dan@x.org")).Delete(), default);
+        await Get<DocumentDatabase>(f).SaveAsync("leaves", "20", new Leave(20, dan.UserId));
         await users.RemoveAllDeletedUserReferencesAsync(default);
         Assert.False(File.Exists(Path.Combine(f.DataDir, "Documents", "leaves", "10.json")));
+        Assert.Equal((false, null), (File.Exists(Path.Combine(f.DataDir, "Documents", "leaves", "20.json")), await Stored(f, dan)));
         Assert.Equal(bobs, await ReferencesAsync(f, bob));
 
         // The owned objects go; team memberships, custom work time, screenshots and settings stay.
         await users.DeleteAsync(bob.UserId, default);
         Assert.Equal(["Documents/teams/1.json", "work time", "screenshots", "setting x"], await ReferencesAsync(f, bob));
         // A new user never gets the id of a removed one.
-        Assert.Equal(carol.UserId + 1, (await CreateAsync(f, "dan@x.org")).UserId);
+        Assert.Equal(dan.UserId + 1, (await CreateAsync(f, "eve@x.org")).UserId);
     }
 
     [Fact]

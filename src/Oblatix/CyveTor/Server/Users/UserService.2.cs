@@ -13,7 +13,8 @@ public partial class UserService : IUserService
 	[SupportedOSPlatform("windows")]
 	private async Task UpdateUserDetailsFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken)
 	{
-		var adUser = UserPrincipal.FindByIdentity(new PrincipalContext(ContextType.Domain), user.Username);
+		using var context = new PrincipalContext(ContextType.Domain);
+		using var adUser = UserPrincipal.FindByIdentity(context, user.Username);
 		if (adUser is null)
 		{
 			if (user.UserType == "Windows" && user.DisplayName != null)

@@ -28,7 +28,7 @@ public partial class UserService : IUserService
 				: null;
 
 			var activeUser = windowsUser != null
-				? users.SingleOrDefault(u => u.Username.Equals(windowsUser.UserPrincipalName, StringComparison.OrdinalIgnoreCase)) ?? users[0]
+				? users.FirstOrDefault(u => u.Username.Equals(windowsUser.UserPrincipalName, StringComparison.OrdinalIgnoreCase)) ?? users[0]
 				: users[0];
 
 			var duplicates = users.Where(u => u != activeUser);

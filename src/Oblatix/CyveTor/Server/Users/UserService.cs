@@ -92,7 +92,8 @@ public partial class UserService : IUserService
     {
         var referencedUserIds = await _userDatabase.GetAllReferencedUserIdsAsync(cancellationToken: default);
         var undeletedUserIds = referencedUserIds.Where(u => u is not null);
-        var deletedUserIds = referencedUserIds.Where(u => u is null);
+        var deletedUserIds = (await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeMarkedAsDeleted = true }, cancellationToken))
+            .Where(u => u.Deleted).Select(u => (int?)u.UserId);
         // Id 0 is always added to the cleanup set. Objects attributed to id 0 are then removed on
         // every pass, unless 0 also appears among the undeleted ids.
         deletedUserIds = deletedUserIds.Append(0);

@@ -63,16 +63,23 @@ namespace Oblatix.CyveTor.Server.Users
 
         /// <summary>
         /// Requires a lookup delegate, which the finder always supplies. Fallback order: directory
-        /// details, then well-known SID handling, then the server process's own
-        /// USERDOMAIN\USERNAME.
+        /// details found within the timeout, then well-known SID handling, then the user's own
+        /// DOMAIN\name.
         /// </summary>
         public async Task<UserDetails?> GetUserDetailsAsync(TimeSpan timeout, CancellationToken cancellationToken)
         {
-            var userDetails = await _getUserDetailsBySidAsync!(UserKey, cancellationToken);
+            UserDetails? userDetails = null;
+            try
+            {
+                userDetails = await _getUserDetailsBySidAsync!(UserKey, cancellationToken).WaitAsync(timeout, cancellationToken);
+            }
+            catch (TimeoutException)
+            {
+            }
 
             return userDetails ??
                 SharedWindowsHelper.HandleWellKnownSid(UserKey, Username) ??
-                new UserDetails(Environment.GetEnvironmentVariable("USERDOMAIN") + @"\" + Environment.GetEnvironmentVariable("USERNAME"));
+                new UserDetails(Username);
         }
     }
 
@@ -142,10 +149,10 @@ namespace Oblatix.CyveTor.Server.Users
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (ex is not OperationCanceledException)
                     {
-                        // Cancellation seen inside the loop also lands here, is logged, and yields
-                        // null rather than a cancelled task.
+                        // Cancellation seen inside the loop is not caught, so the task is
+                        // cancelled; other errors are logged and yield null.
                         ApplicationLog.WriteError(ex);
                     }
 
@@ -160,7 +167,7 @@ namespace Oblatix.CyveTor.Server.Users
             try
             {
                 using var machineContext = new PrincipalContext(contextType);
-                var principal = UserPrincipal.FindByIdentity(machineContext, uname);
+                using var principal = UserPrincipal.FindByIdentity(machineContext, uname);
                 if (principal != null)
                 {
                     // A principal without a display name falls back to its Name.

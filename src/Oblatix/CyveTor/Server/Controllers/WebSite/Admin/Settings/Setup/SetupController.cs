@@ -56,6 +56,8 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Setup
         public async Task<object> CheckUser(string clientUsername, string clientPassword, bool updateClientPassword,
             CancellationToken cancellationToken)
         {
+            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
+
             try
             {
                 if (string.IsNullOrEmpty(clientUsername)) return ClientValidStatus.Invalid;
@@ -104,6 +106,8 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Setup
         [Authorize]
         public object Post(CancellationToken cancellationToken)
         {
+            _authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
+
             Response.ContentType = MediaTypes.ApplicationJson;
             Response.Headers.Append("Content-Disposition", "attachment; filename=CyveTorTrackerSettings.json");
 
