@@ -3,7 +3,7 @@
 /// </summary>
 internal static class KeyLoader
 {
-    public static void xaz(SignedConfigEntry entry)
+    public static void LoadKeyBlobs(SignedConfigEntry entry)
     {
         entry.PublicKeyBlob = entry.SigningProvider.ExportRSAPublicKey();
         entry.PrivateKeyBlob = entry.SigningProvider.ExportRSAPrivateKey();

@@ -32,10 +32,10 @@ internal class SignedConfigEntry
             {
                 this.description = value;
                 // Changing the secret invalidates the cached key blobs and swaps in a fresh
-                // provider from XmlCryptoHelper.xcn(), so anything derived from the old value is
+                // provider from XmlCryptoHelper.CreateSigningProvider(), so anything derived from the old value is
                 // rebuilt on next access; an equal value leaves all of this untouched.
                 this.publicKeyBlob = null;
-                this.signingProvider = XmlCryptoHelper.xcn();
+                this.signingProvider = XmlCryptoHelper.CreateSigningProvider();
                 this.privateKeyBlob = null;
             }
         }
@@ -91,7 +91,7 @@ internal class SignedConfigEntry
     }
 
     /// <summary>
-    /// Built lazily: when the cached blob is null, KeyLoader.xaz(this) is asked to fill it, so
+    /// Built lazily: when the cached blob is null, KeyLoader.LoadKeyBlobs(this) is asked to fill it, so
     /// callers should not rely on the field being set before this getter runs.
     /// </summary>
     internal byte[] PublicKeyBlob
@@ -99,7 +99,7 @@ internal class SignedConfigEntry
         get
         {
             if (this.publicKeyBlob == null)
-                KeyLoader.xaz(this);
+                KeyLoader.LoadKeyBlobs(this);
 
             return this.publicKeyBlob;
         }
@@ -111,7 +111,7 @@ internal class SignedConfigEntry
         get
         {
             if (this.privateKeyBlob == null)
-                KeyLoader.xaz(this);
+                KeyLoader.LoadKeyBlobs(this);
 
             return this.privateKeyBlob;
         }
@@ -153,11 +153,11 @@ internal class SignedConfigEntry
             else if (name == StringLookup.yyn(35122))
                 this.description = reader.ReadElementString();
             else if (name == StringLookup.yyn(35207))
-                XmlCryptoHelper.xcg(this.signingProvider, reader, StringLookup.yyn(35207));
+                XmlCryptoHelper.ReadSigningKey(this.signingProvider, reader, StringLookup.yyn(35207));
             else if (name == StringLookup.yyn(35106))
-                this.publicKeyBlob = XmlCryptoHelper.xcd(reader, StringLookup.yyn(35106));
+                this.publicKeyBlob = XmlCryptoHelper.ReadKeyBlob(reader, StringLookup.yyn(35106));
             else if (name == StringLookup.yyn(35096))
-                this.privateKeyBlob = XmlCryptoHelper.xcd(reader, StringLookup.yyn(35096));
+                this.privateKeyBlob = XmlCryptoHelper.ReadKeyBlob(reader, StringLookup.yyn(35096));
             else if (name == StringLookup.yyn(35316))
                 this.level = int.Parse(reader.ReadElementString(), CultureInfo.InvariantCulture);
             else if (name == StringLookup.yyn(35177))
@@ -180,7 +180,7 @@ internal class SignedConfigEntry
         if (includeSecrets)
             writer.WriteElementString(StringLookup.yyn(36621), this.Description);
 
-        XmlCryptoHelper.xcf(this.SigningProvider, writer, StringLookup.yyn(36733), includeSecrets);
+        XmlCryptoHelper.WriteSigningKey(this.SigningProvider, writer, StringLookup.yyn(36733), includeSecrets);
         // Reading PublicKeyBlob and PrivateKeyBlob here goes through the lazy getters, so writing
         // can trigger key generation; the private blob is written only with includeSecrets.
         writer.WriteElementString(StringLookup.yyn(36713), Convert.ToBase64String(this.PublicKeyBlob));
@@ -209,6 +209,6 @@ internal class SignedConfigEntry
     {
         this.level = StateKeys.yyt(7);
         this.isActive = true;
-        this.signingProvider = XmlCryptoHelper.xcn();
+        this.signingProvider = XmlCryptoHelper.CreateSigningProvider();
     }
 }

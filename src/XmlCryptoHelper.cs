@@ -7,19 +7,19 @@ using System.Xml;
 /// </summary>
 internal static class XmlCryptoHelper
 {
-    public static RSACryptoServiceProvider xcn() => new RSACryptoServiceProvider();
+    public static RSACryptoServiceProvider CreateSigningProvider() => new RSACryptoServiceProvider();
 
     /// <summary>
-    /// Loads the key written by <see cref="xcf"/> into the provider.
+    /// Loads the key written by <see cref="WriteSigningKey"/> into the provider.
     /// </summary>
-    public static void xcg(RSACryptoServiceProvider provider, XmlReader reader, string elementName)
+    public static void ReadSigningKey(RSACryptoServiceProvider provider, XmlReader reader, string elementName)
     {
         provider.FromXmlString(reader.ReadElementString(elementName));
     }
 
-    public static byte[] xcd(XmlReader reader, string elementName) => Convert.FromBase64String(reader.ReadElementString(elementName));
+    public static byte[] ReadKeyBlob(XmlReader reader, string elementName) => Convert.FromBase64String(reader.ReadElementString(elementName));
 
-    public static void xcf(RSACryptoServiceProvider provider, XmlWriter writer, string elementName, bool includeSecrets)
+    public static void WriteSigningKey(RSACryptoServiceProvider provider, XmlWriter writer, string elementName, bool includeSecrets)
     {
         writer.WriteElementString(elementName, provider.ToXmlString(includeSecrets));
     }
