@@ -46,10 +46,10 @@ internal class SignedConfigEntry
         get { return this.level; }
         set
         {
-            // Values outside the inclusive range StateKeys.yyt(7) to StateKeys.yyt(8) are rejected
+            // Values outside the inclusive range StateKeys.Get(7) to StateKeys.Get(8) are rejected
             // before any state changes.
-            if ((value < StateKeys.yyt(7)) || (value > StateKeys.yyt(8)))
-                throw new ArgumentOutOfRangeException(StringLookup.yyn(35377), StringLookup.yyn(35429));
+            if ((value < StateKeys.Get(7)) || (value > StateKeys.Get(8)))
+                throw new ArgumentOutOfRangeException(StringLookup.Get(35377), StringLookup.Get(35429));
 
             // A new level discards both key blobs so they are derived again; the provider itself
             // is kept, unlike a Description change.
@@ -82,7 +82,7 @@ internal class SignedConfigEntry
 
     public int Priority
     {
-        get { return this.isActive ? StateKeys.yyt(10) : StateKeys.yyt(9); }
+        get { return this.isActive ? StateKeys.Get(10) : StateKeys.Get(9); }
     }
 
     internal RSACryptoServiceProvider SigningProvider
@@ -148,26 +148,26 @@ internal class SignedConfigEntry
         while (reader.IsStartElement())
         {
             string name = reader.Name;
-            if (name == StringLookup.yyn(35216))
+            if (name == StringLookup.Get(35216))
                 this.title = reader.ReadElementString();
-            else if (name == StringLookup.yyn(35122))
+            else if (name == StringLookup.Get(35122))
                 this.description = reader.ReadElementString();
-            else if (name == StringLookup.yyn(35207))
-                XmlCryptoHelper.ReadSigningKey(this.signingProvider, reader, StringLookup.yyn(35207));
-            else if (name == StringLookup.yyn(35106))
-                this.publicKeyBlob = XmlCryptoHelper.ReadKeyBlob(reader, StringLookup.yyn(35106));
-            else if (name == StringLookup.yyn(35096))
-                this.privateKeyBlob = XmlCryptoHelper.ReadKeyBlob(reader, StringLookup.yyn(35096));
-            else if (name == StringLookup.yyn(35316))
+            else if (name == StringLookup.Get(35207))
+                XmlCryptoHelper.ReadSigningKey(this.signingProvider, reader, StringLookup.Get(35207));
+            else if (name == StringLookup.Get(35106))
+                this.publicKeyBlob = XmlCryptoHelper.ReadKeyBlob(reader, StringLookup.Get(35106));
+            else if (name == StringLookup.Get(35096))
+                this.privateKeyBlob = XmlCryptoHelper.ReadKeyBlob(reader, StringLookup.Get(35096));
+            else if (name == StringLookup.Get(35316))
                 this.level = int.Parse(reader.ReadElementString(), CultureInfo.InvariantCulture);
-            else if (name == StringLookup.yyn(35177))
+            else if (name == StringLookup.Get(35177))
                 this.isEnabled = bool.Parse(reader.ReadElementString());
-            else if (name == StringLookup.yyn(34997))
+            else if (name == StringLookup.Get(34997))
                 this.kind = (ConfigKind)Enum.Parse(typeof(ConfigKind), reader.ReadElementString());
-            else if (name == StringLookup.yyn(34978))
+            else if (name == StringLookup.Get(34978))
                 this.isActive = bool.Parse(reader.ReadElementString());
             else
-                throw new InvalidOperationException(string.Format(StringLookup.yyn(35060), reader.Name));
+                throw new InvalidOperationException(string.Format(StringLookup.Get(35060), reader.Name));
         }
 
         reader.ReadEndElement();
@@ -175,28 +175,28 @@ internal class SignedConfigEntry
 
     public virtual void WriteXmlContent(XmlWriter writer, bool includeSecrets)
     {
-        writer.WriteStartElement(StringLookup.yyn(36846));
-        writer.WriteElementString(StringLookup.yyn(36632), this.Title);
+        writer.WriteStartElement(StringLookup.Get(36846));
+        writer.WriteElementString(StringLookup.Get(36632), this.Title);
         if (includeSecrets)
-            writer.WriteElementString(StringLookup.yyn(36621), this.Description);
+            writer.WriteElementString(StringLookup.Get(36621), this.Description);
 
-        XmlCryptoHelper.WriteSigningKey(this.SigningProvider, writer, StringLookup.yyn(36733), includeSecrets);
+        XmlCryptoHelper.WriteSigningKey(this.SigningProvider, writer, StringLookup.Get(36733), includeSecrets);
         // Reading PublicKeyBlob and PrivateKeyBlob here goes through the lazy getters, so writing
         // can trigger key generation; the private blob is written only with includeSecrets.
-        writer.WriteElementString(StringLookup.yyn(36713), Convert.ToBase64String(this.PublicKeyBlob));
+        writer.WriteElementString(StringLookup.Get(36713), Convert.ToBase64String(this.PublicKeyBlob));
         if (includeSecrets)
-            writer.WriteElementString(StringLookup.yyn(36677), Convert.ToBase64String(this.PrivateKeyBlob));
-        writer.WriteElementString(StringLookup.yyn(36697), this.Level.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString(StringLookup.Get(36677), Convert.ToBase64String(this.PrivateKeyBlob));
+        writer.WriteElementString(StringLookup.Get(36697), this.Level.ToString(CultureInfo.InvariantCulture));
         // Only non-default values are written for IsEnabled, Kind and IsActive; on load a missing
         // element leaves the field at the value set by the constructor.
         if (this.IsEnabled)
-            writer.WriteElementString(StringLookup.yyn(36532), this.IsEnabled.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString(StringLookup.Get(36532), this.IsEnabled.ToString(CultureInfo.InvariantCulture));
 
         if (this.Kind != default(ConfigKind))
-            writer.WriteElementString(StringLookup.yyn(36497), this.Kind.ToString());
+            writer.WriteElementString(StringLookup.Get(36497), this.Kind.ToString());
 
         if (!this.IsActive)
-            writer.WriteElementString(StringLookup.yyn(36508), this.IsActive.ToString(CultureInfo.InvariantCulture));
+            writer.WriteElementString(StringLookup.Get(36508), this.IsActive.ToString(CultureInfo.InvariantCulture));
 
         writer.WriteEndElement();
     }
@@ -207,7 +207,7 @@ internal class SignedConfigEntry
     /// </summary>
     public SignedConfigEntry()
     {
-        this.level = StateKeys.yyt(7);
+        this.level = StateKeys.Get(7);
         this.isActive = true;
         this.signingProvider = XmlCryptoHelper.CreateSigningProvider();
     }

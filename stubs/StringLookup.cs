@@ -3,11 +3,9 @@
 internal static class StringLookup
 {
     public static string Get(int id) => "s" + id;
-
-    public static string yyn(int id) => "s" + id;
 }
 
 internal static class StateKeys
 {
-    public static int yyt(int id) => id;
+    public static int Get(int id) => id;
 }

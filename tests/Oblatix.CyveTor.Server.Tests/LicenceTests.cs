@@ -20,8 +20,8 @@ public class LicenceTests
     public void SignedConfigEntryWritesItsPrivateKeyOnlyWithSecrets()
     {
         var entry = new SignedConfigEntry { Title = "t" };
-        Assert.Contains(StringLookup.yyn(36677), entry.ToXmlString(true));
-        Assert.DoesNotContain(StringLookup.yyn(36677), entry.ToXmlString(false));
+        Assert.Contains(StringLookup.Get(36677), entry.ToXmlString(true));
+        Assert.DoesNotContain(StringLookup.Get(36677), entry.ToXmlString(false));
     }
 
     [Fact]
