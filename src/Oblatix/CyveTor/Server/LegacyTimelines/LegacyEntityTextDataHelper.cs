@@ -48,20 +48,20 @@ public static class LegacyEntityTextDataHelper
 		foreach (XElement element in rootElement.Elements())
 		{
 			// Empty elements and IsOvernightActivity are never returned as values.
-			if (element.IsEmpty || !(element.Name.LocalName != "IsOvernightActivity"))
+			if (element.IsEmpty || element.Name.LocalName == "IsOvernightActivity")
 			{
 				continue;
 			}
 			// RelatedActivityId becomes an int when it parses, otherwise it stays a string; every
 			// other element stays a string.
-			object value = ((element.Name.LocalName == "RelatedActivityId" && int.TryParse(element.Value, out var intValue)) ? ((object)intValue) : ((object)element.Value));
+			object value = element.Name.LocalName == "RelatedActivityId" && int.TryParse(element.Value, out var intValue) ? intValue : element.Value;
 			yield return new KeyValuePair<string, object>(element.Name.LocalName.ToCamelCase(), value);
 		}
 	}
 
-	public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relactedActivityId, string activityNotes, ExpandoObject other)
+	public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relatedActivityId, string activityNotes, ExpandoObject other)
 	{
-		return GetTextData(schemaName, entityTypeName, relactedActivityId, activityNotes, other);
+		return GetTextData(schemaName, entityTypeName, relatedActivityId, activityNotes, other);
 	}
 
 	public static string GetTextDataFromGroup(string schemaName, string entityTypeName, ExpandoObject other)
@@ -85,13 +85,11 @@ public static class LegacyEntityTextDataHelper
 		IEnumerable<KeyValuePair<string, object>> fieldPairs = other ?? Enumerable.Empty<KeyValuePair<string, object>>();
 		if (relatedActivityId.HasValue)
 		{
-			int value = relatedActivityId.Value;
-			fieldPairs = fieldPairs.Append(new KeyValuePair<string, object>("RelatedActivityId", value));
+			fieldPairs = fieldPairs.Append(new KeyValuePair<string, object>("RelatedActivityId", relatedActivityId.Value));
 		}
 		if (activityNotes != null)
 		{
-			string value2 = activityNotes;
-			fieldPairs = fieldPairs.Append(new KeyValuePair<string, object>("Notes", value2));
+			fieldPairs = fieldPairs.Append(new KeyValuePair<string, object>("Notes", activityNotes));
 		}
 		// Keys are turned to Pascal case so they match the element names that
 		// GetValuesFromTextData turns back to camel case.
@@ -101,8 +99,7 @@ public static class LegacyEntityTextDataHelper
 			return null;
 		}
 		XName rootName = GetTextDataRootName(schemaName, entityTypeName);
-		object[] content = fieldElements;
-		return new XElement(rootName, content).ToString(SaveOptions.DisableFormatting);
+		return new XElement(rootName, fieldElements).ToString(SaveOptions.DisableFormatting);
 	}
 
 	private static XName GetTextDataRootName(string schemaName, string entityTypeName)
