@@ -38,15 +38,14 @@ namespace Oblatix.CyveTor.Server.Users
                 return;
             }
 
-            var d = userDetails;
             // Null directory values keep the stored display name and e-mail, so an empty lookup
             // never blanks them.
             await _userDatabase.SaveAsync(
                     user.Update(
                         username: windowsUser.Username,
-                        displayName: d?.Name ?? user.DisplayName,
+                        displayName: userDetails?.Name ?? user.DisplayName,
                         userKey: user.UserKey,
-                        email: d?.Email ?? user.Email),
+                        email: userDetails?.Email ?? user.Email),
                     cancellationToken)
                 .ConfigureAwait(false);
         }

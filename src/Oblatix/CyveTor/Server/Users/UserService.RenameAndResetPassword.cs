@@ -14,7 +14,7 @@ public partial class UserService : IUserService
 {
 	public async Task RenameDuplicateUsernames(CancellationToken cancellationToken)
 	{
-		using var _1 = Profiler.Task($"{nameof(UserService)}.{nameof(RenameDuplicateUsernames)}", null);
+		using var _ = Profiler.Task($"{nameof(UserService)}.{nameof(RenameDuplicateUsernames)}", null);
 
 		foreach (var (username, users) in (await _userDatabase.GetAllUsersAsync(cancellationToken)
 			.ConfigureAwait(false))

@@ -61,21 +61,21 @@ public partial class UserService : IUserService
     {
         using var task = Profiler.Task($"{nameof(UserService)}.{nameof(UnlockUserAsync)}", null);
 
-        var query = (CyveTorUser)(object)user;
-        if (string.IsNullOrEmpty(query.LockSecret) || string.IsNullOrEmpty(query.Password) ||
-            string.IsNullOrEmpty(query.Token) || string.IsNullOrEmpty(query.CookieSecret))
+        var cyveTorUser = (CyveTorUser)user;
+        if (string.IsNullOrEmpty(cyveTorUser.LockSecret) || string.IsNullOrEmpty(cyveTorUser.Password) ||
+            string.IsNullOrEmpty(cyveTorUser.Token) || string.IsNullOrEmpty(cyveTorUser.CookieSecret))
             throw new ArgumentException("UnlockUser arguments are missing.");
 
-        var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(query.UserType, query.UserKey), CancellationToken.None).ConfigureAwait(false);
+        var users = await _userDatabase.GetAsync(UserDatabaseQuery.All.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), CancellationToken.None).ConfigureAwait(false);
         var dbUser = users.SingleOrDefault();
         if (dbUser == null ||
             dbUser.LockSecret == null ||
-            !LockSecretMatches(TripleDesCipher.Decrypt(dbUser.LockSecret), query.LockSecret))
+            !LockSecretMatches(TripleDesCipher.Decrypt(dbUser.LockSecret), cyveTorUser.LockSecret))
             return null;
 
-        var passwordHash = _passwordHasher.HashPassword(query.Password);
-        var token = TripleDesCipher.Encrypt(query.Token);
-        var cookieSecret = TripleDesCipher.Encrypt(query.CookieSecret);
+        var passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
+        var token = TripleDesCipher.Encrypt(cyveTorUser.Token);
+        var cookieSecret = TripleDesCipher.Encrypt(cyveTorUser.CookieSecret);
         var result = dbUser.Unlock(passwordHash, token, cookieSecret);
         return await _userDatabase.SaveAsync(result, cancellationToken).ConfigureAwait(false);
     }

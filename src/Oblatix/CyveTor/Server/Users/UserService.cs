@@ -203,7 +203,7 @@ public partial class UserService : IUserService
         await _notificationService.DeleteAllForUser(userId, cancellationToken);
         await _tagCombinationListDatabase.DeleteForUserAsync(userId, cancellationToken);
         await _annualLeaveDatabase.DeleteForUserAsync(userId, cancellationToken);
-        // The live updater must be disposed (line 315) before the primary team is cleared and the
+        // The live updater must be disposed before the primary team is cleared and the
         // user row is deleted. DeleteUserAsync runs last because the referencing tables use 'on
         // delete no action', so the row can only go once everything pointing at it is gone.
         using var liveUpdater = _assignmentUpdaterFactory.CreateLive(createdByUserId: userId);

@@ -115,17 +115,13 @@ namespace Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.Setup
 
             content ??= new DeploymentFileDto();
 
-            DeploymentFileDto dataFile = content;
+            content.Server ??= new ClientSettingsServerDto();
 
-            dataFile.Server ??= new ClientSettingsServerDto();
+            content.Server.Url ??= $"{Request.Scheme}://{Request.Host}";
 
-            ClientSettingsServerDto server = dataFile.Server;
+            content._override = "forbid";
 
-            server.Url ??= $"{Request.Scheme}://{Request.Host}";
-
-            dataFile._override = "forbid";
-
-            return Json(dataFile, new JsonSerializerSettings()
+            return Json(content, new JsonSerializerSettings()
             {
                 Formatting = Formatting.Indented,
                 NullValueHandling = NullValueHandling.Ignore,
