@@ -36,8 +36,8 @@ internal class DocumentTagProvider
         if (!_isApiKeySeedCalculated)
         {
             var metadataArray = await _documentDatabase.GetMetadataAsync("*", DocumentQuery.All).ToArrayAsync();
-            var latestDocument = metadataArray.MinBy(a => a.UpdatedUtcTime);
-            var lastUpdated = latestDocument?.UpdatedUtcTime;
+            var oldestDocument = metadataArray.MinBy(a => a.UpdatedUtcTime);
+            var lastUpdated = oldestDocument?.UpdatedUtcTime;
             var lastUpdatedDate = lastUpdated != null ? DateOnly.FromDateTime(lastUpdated.Value) : (DateOnly?)null;
             // There are no documents, or none with a timestamp, so there is no seed.
             if (lastUpdatedDate == null)

@@ -14,14 +14,14 @@ namespace Oblatix.CyveTor.Server.UserDataMoving.Target
         public long Sequence { get; set; }
 
         public static ScreenshotDocumentsResource Create(
-            string? OpenIdConnectUserId,
+            string? openIdConnectUserId,
             string? environmentId,
             DateTimeOffset screenshotTime,
             long sequence)
         {
             return new ScreenshotDocumentsResource
             {
-                OpenIdConnectUserId = OpenIdConnectUserId,
+                OpenIdConnectUserId = openIdConnectUserId,
                 EnvironmentId = environmentId,
                 ScreenshotTime = screenshotTime,
                 Sequence = sequence
