@@ -93,7 +93,7 @@ public static class LegacyEntityTextDataHelper
 		}
 		// Keys are turned to Pascal case so they match the element names that
 		// GetValuesFromTextData turns back to camel case.
-		XElement[] fieldElements = fieldPairs.Select((KeyValuePair<string, object> a) => new XElement(a.Key.ToPascalCase(), a.Value)).ToArray();
+		XElement[] fieldElements = fieldPairs.Select(a => new XElement(a.Key.ToPascalCase(), a.Value)).ToArray();
 		if (!fieldElements.Any())
 		{
 			return null;

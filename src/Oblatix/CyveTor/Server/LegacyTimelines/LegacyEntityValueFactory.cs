@@ -22,7 +22,7 @@ public static class LegacyEntityValueFactory
 		// Append.
 		IEnumerable<KeyValuePair<string, object>> values = LegacyEntityTextDataHelper.GetValuesFromTextData(group.TextData).ToArray();
 		// The display name is used only when the text data gives no non-null name.
-		if (values.All((KeyValuePair<string, object> a) => a.Key != "name" || a.Value == null))
+		if (values.All(a => a.Key != "name" || a.Value == null))
 		{
 			values = values.Append(new KeyValuePair<string, object>("name", group.DisplayName));
 		}
@@ -35,7 +35,7 @@ public static class LegacyEntityValueFactory
 	public static EntityValues CreateGroupList(GroupListResource groupList, Dictionary<string, Change> groups)
 	{
 		// Every group id must be present in the groups map, otherwise this throws.
-		return EntityValues.CreateNonNullValues(new KeyValuePair<string, object>("color", groupList.Color), new KeyValuePair<string, object>("groupIds", groupList.GroupIds.Select((string a) => groups[a].EntityId).ToArray()));
+		return EntityValues.CreateNonNullValues(new KeyValuePair<string, object>("color", groupList.Color), new KeyValuePair<string, object>("groupIds", groupList.GroupIds.Select(a => groups[a].EntityId).ToArray()));
 	}
 
 	public static EntityValues CreateActivity(ActivityResource activity, bool setName, Dictionary<string, Change> groups, Dictionary<string, Change> groupLists)
